@@ -1,0 +1,963 @@
+using System;
+using System.Linq;
+using System.Web;
+using System.Web.Services;
+using System.Web.Script.Services;
+using System.Web.Script.Serialization;
+using System.Data.SqlClient;
+
+namespace briralor
+{
+    [WebService(Namespace = "http://tempuri.org/")]
+    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
+    [System.ComponentModel.ToolboxItem(false)]
+    [System.Web.Script.Services.ScriptService]
+    public class ws_emagwyrobow : System.Web.Services.WebService
+    {
+
+        Polaczenie_Baza pb1 = new Polaczenie_Baza("mainsub", "SQL_Authentication", "eMagWyrobow");
+        Proste zmr = new Proste();
+        ws_sys_procs zms = new ws_sys_procs();
+        ws_emag_procs zmm = new ws_emag_procs();
+
+        int hourgraniczna = 20;
+
+        //Odczyt nazwy (eMag) na podstawie ID urzadzenia
+        [WebMethod]
+        public string SYS_rodzaj_z_ID_urzadzenia(string user, string g, string idurzadzenia)
+        {
+            return zms.SYS_rodzaj_z_ID_urzadzenia(user, g, idurzadzenia);
+        }
+
+        #region Eletmagazynmwmp
+        [WebMethod]
+        public string Drukuj(string user, string g, string idurzadzenia, string wydruk, string Magazyn, string trasa, string GrupaProd, string kurs, string mwp_id,string konh_naz_skrot)
+        {
+
+            pb1.dologuBłądIU(user, g, idurzadzenia, "Drukuj:wydruk" + wydruk);
+
+            if (wydruk.Equals("EMAG:KIER:WYDRUK"))
+            {
+                try
+                {
+
+                    if (kurs.Equals(""))
+                    {
+                        kurs = "1";
+                    }
+
+                    string sub_odb_skrot = "!!!!!!";
+                    string odb_where = "";
+
+                    odb_where += " and id_trasy=isnull((select top 1 ID_KierTr from [S_trasyzam] as kie where [NAZWA_TRASY]='" + zmr.ReplaceAmrykany(trasa) + "'),0)";
+                    odb_where += " and Year(ddout_data_wyst) = Year(getdate()) And Month(ddout_data_wyst) = Month(getdate()) And Day(ddout_data_wyst) = Day(getdate())";
+                    odb_where += " and MAGAZYN_ID=isnull((select top 1 mag_id from s_magazyny where nazwa='" + zmr.ReplaceAmrykany(Magazyn) + "'),0)";
+                    odb_where += " and id_sklepu=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '" + zmr.ReplaceAmrykany(sub_odb_skrot) + "'),0)";
+                    odb_where += " and ID_GRPROD =isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='" + zmr.ReplaceAmrykany(GrupaProd) + "'),0)";
+                    odb_where += " and zmiany_nr='" + zmr.ReplaceAmrykany(kurs) + "'";
+                    odb_where += " and mwp_id=" + zmr.ReplaceAmrykany(mwp_id);
+
+                    if (!konh_naz_skrot.Equals(""))
+                    {
+                        odb_where += " and konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '" + zmr.ReplaceAmrykany(konh_naz_skrot) + "'),0)";
+                    }
+
+                    string id_w_dokumencie = "";
+
+                    try
+                    {
+                        string sql_s = "select ddout_id from dok_mw where 1=1 " + odb_where + "";
+                        string[] kol_s = { "ddout_id" };
+                        id_w_dokumencie = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, sql_s, kol_s);
+
+                    }
+                    catch(Exception exd)
+                    {
+                        return "Błąd zapisu wydruku (3b) " + exd.ToString();
+                    }
+
+                    string[] idl = id_w_dokumencie.Split(("#").ToCharArray());
+
+                    string wynikw = "";
+
+                    for (int i = 0; i < idl.Count(); i++)
+                    {
+                        try
+                        {
+                            string sql = @"Insert into [Wydruki_Kolejka] 
+                                            (
+	                                            user_name
+	                                            ,mac
+	                                            ,ip
+	                                            ,idwagi
+	                                            ,wydruk
+	                                            ,ddout_id
+                                            )
+                                            values
+                                            (
+	                                             '" + zmr.ReplaceAmrykany(user) + @"'
+	                                            ,''
+	                                            ,''
+	                                            ," + zmr.ReplaceAmrykany(idurzadzenia) + @"
+	                                            ,'" + zmr.ReplaceAmrykany(wydruk) + @"'
+	                                            ," + idl[i].ToString() + @"
+                                            )
+                                            ";
+
+                            wynikw = this.pb1.WykonajIIN(user, g,idurzadzenia, sql);
+                            if(!wynikw.Equals("wykonano"))
+                            {
+                                return "Błąd:" + wynikw;
+                            }
+                        }
+                        catch
+                        {
+                            return "Błąd zapisu wydruku (1)";
+                        }
+
+                    }
+
+                    if(wynikw.Equals("wykonano"))
+                    {
+                        return "Drukuj-OK:'" + wydruk + "'";
+                    }
+                    else
+                    {
+                        return "Błąd:" + wynikw;
+                    }
+                }
+                catch (Exception ec)
+                {
+                    pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:Drukuj" + ec.ToString());
+                    return "Błąd";
+                }
+            }
+            else
+            {
+                return "Drukuj-BrakWydruku:'" + wydruk + "'";
+            }
+
+
+        }
+
+        [WebMethod]
+        public string Wypisz_rodzaje_dokumentow(string user, string g, string idurzadzenia, string mag)
+        {
+            string gut = "WYDANIA/ZWROTY PRODUKTÓW#WYDANIA/PRZYJĘCIA KOSZY#WYDRUK";
+
+            try
+            {
+                if(!pb1.IsTokenOkIU(user,g,idurzadzenia, "Wypisz_rodzaje_dokumentow"))
+                {
+                    return "Błąd";
+                }
+
+                pb1.dologuIU(user, g, idurzadzenia, "Wypisz_rodzaje_dokumentow:" + gut);
+
+                return gut;
+            }
+            catch(Exception eri)
+            {
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Wypisz_rodzaje_dokumentow:" + eri.ToString());
+                return "Błąd";
+            }
+        }
+
+        [WebMethod]
+        public string Dodaj_DOK(string user, string g, string idurzadzenia, string Tablica, string kon_naz_skrot, string Magazyn, string NaMagazyn, string Sklep, string GrupaProd, string Status,string LiniaNazwa,string id_dok_zalezny)
+        {
+            if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Dodaj_DOK"))
+            {
+                return "Błąd";
+            }
+
+            try
+            {
+
+                pb1.dologuIU(user, g, idurzadzenia, "Dodaj_DOK:" + kon_naz_skrot);
+
+                if (Status.Equals(""))
+                {
+                    Status = "1";
+                }
+
+                Status = "0";
+
+                string odb_skrot = zmr.Magazyn2(Magazyn);
+
+                if(LiniaNazwa != "")
+                {
+                    odb_skrot = odb_skrot + "/" + LiniaNazwa;
+                }
+
+                pb1.dologuIU(user, g, idurzadzenia, odb_skrot);
+
+                string sqlmain = "";
+                if (Tablica.ToUpper() == "DOK_PZ" || Tablica.ToUpper() == "DOK_ZAK")
+                {
+                    pb1.dologuIU(user, g, idurzadzenia, "1");
+                    sqlmain = string.Format(@"
+                                        Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,data_mag,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST) 
+                                        Values(
+                                         getdate()
+                                        ,getdate()
+                                        ,getdate()
+                                        ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZWA like '{0}'),0)
+                                        ,'{5}'
+                                        ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
+                                        ,CONVERT(varchar(30),(isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
+                                        ,isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
+                                        ,'{8}'
+                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(odb_skrot), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), user);
+
+                }
+                else if (Tablica.ToUpper() == "DOK_MMZ")
+                {
+                    pb1.dologuIU(user, g, idurzadzenia, "1a");
+                    sqlmain = string.Format(@"
+                                        Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,na_id_Magazynu,FAKOUT_WYST) 
+                                        Values(
+                                        getdate()
+                                        ,getdate()
+                                        ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZWA like '{0}'),0)
+                                        ,'{5}'
+                                        ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
+                                        ,CONVERT(varchar(30),(isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
+                                        ,isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
+                                        ,isnull((select top 1 mag_id from s_magazyny where nazwa='{6}'),0)
+                                        ,'{8}'
+                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(odb_skrot), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), user);
+
+                }
+                else if (Tablica.ToUpper() == "DOK_PRS")
+                {
+                    pb1.dologuIU(user, g, idurzadzenia, "1b");
+
+                    if(id_dok_zalezny.Equals(""))
+                    {
+                        id_dok_zalezny = "0";
+                    }
+
+                    sqlmain = string.Format(@"
+                                        Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,na_id_Magazynu,id_lini,id_dok_pzs,FAKOUT_WYST) 
+                                        Values(
+                                        getdate()
+                                        ,getdate()
+                                        ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZWA like '{0}'),0)
+                                        ,'{5}'
+                                        ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
+                                        ,CONVERT(varchar(30),(isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
+                                        ,isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1,isnull((select top 1 mag_id from s_magazyny where nazwa='{6}'),0)
+                                        ,ISNULL((select top 1 l.id_lini from s_linieprodukcyjne as l where l.nazwa='{8}'),0)
+                                        ,{9}
+                                        ,'{10}'
+                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(odb_skrot), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(LiniaNazwa), zmr.ReplaceAmrykany(id_dok_zalezny), user);
+
+                }
+                else if (Tablica.ToUpper() == "DOK_PZS")
+                {
+                    pb1.dologuIU(user, g, idurzadzenia, "1c");
+
+                    if (id_dok_zalezny.Equals(""))
+                    {
+                        id_dok_zalezny = "0";
+                    }
+
+                    sqlmain = string.Format(@"
+                                        Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,na_id_Magazynu,id_lini,id_dok_prs,FAKOUT_WYST) 
+                                        Values(
+                                        getdate()
+                                        , getdate()
+                                        ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZWA like '{0}'),0)
+                                        ,'{5}'
+                                        ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
+                                        ,CONVERT(varchar(30),(isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
+                                        ,isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1,isnull((select top 1 mag_id from s_magazyny where nazwa='{6}'),0)
+                                        ,ISNULL((select top 1 l.id_lini from s_linieprodukcyjne as l where l.nazwa='{8}'),0)
+                                        ,{9}
+                                        ,'{10}'
+                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(odb_skrot), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(LiniaNazwa), zmr.ReplaceAmrykany(id_dok_zalezny), user);
+
+                }
+                else
+                {
+                    pb1.dologuIU(user, g, idurzadzenia, "1d");
+                    sqlmain = string.Format(@"
+                                        Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST) 
+                                        Values(
+                                        getdate()
+                                        ,getdate()
+                                        ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZWA like '{0}'),0)
+                                        ,'{5}'
+                                        ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
+                                        ,CONVERT(varchar(30),(isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
+                                        ,isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
+                                        ,'{8}'
+                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(odb_skrot), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), user);
+
+                }
+
+                pb1.dologuIU(user, g, idurzadzenia, "2");
+
+                string wynik = this.pb1.WykonajIIN_pusta(user, g, idurzadzenia, sqlmain);
+
+                if(wynik.Equals("wykonano"))
+                {
+                    string sql_do = String.Format("SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", Tablica);
+                    string[] kol_2 = { "DDOUT_ID" };
+
+                    string[] pole_dostepnosci_do = this.pb1.SQL_Select(user, g,idurzadzenia, sql_do, kol_2);
+                    try
+                    {
+
+                        pb1.dologuIU(user, g, idurzadzenia, pole_dostepnosci_do[0]);
+
+                        return pole_dostepnosci_do[0];
+                    }
+                    catch (Exception do_exc)
+                    {
+                        pb1.dologuBłądIU(user,g , idurzadzenia, "Bład odczytu numeru dodanego dokumentu (1029c):" + do_exc.ToString());
+                        return "Błąd";
+                    }
+                }
+                else
+                {
+                return wynik;
+                }
+            }
+            catch (Exception exw)
+            {
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Dodaj_DOK:" + exw.ToString());
+                return "Błąd";
+            }
+        }
+
+        [WebMethod]
+        public string Dodaj_Pozycje_naz_skrot(string user, string g, string idurzadzenia, string Tablica, string ZwrotId, string naz_skrot, string Ilosc, string GrupaProd,string konh_naz_skrot, string konh_naz_skrot_pozycji)
+        {
+            DateTime dmwp;
+            DateTime dt = DateTime.Today; dmwp = dt.Date;
+            dt = DateTime.Now; if (dt.Hour >= hourgraniczna) { dt = DateTime.Today; dt = dt.Date; dmwp = dt.AddDays(1); }
+
+            return zmm.wew_Dodaj_Pozycje_naz_skrot(user, g, idurzadzenia, Tablica, ZwrotId, naz_skrot, Ilosc,  "", "", "", "", "", "", dmwp, GrupaProd, Ilosc, konh_naz_skrot_pozycji);
+
+        }
+
+        
+        //Logowanie magazynowe
+        //Czy zalogowano poprawnie.
+        [WebMethod]
+        public string SYS_CzyLogowanieOkaxMag(string user, string g, string idurzadzenia, string stanowisko, string Password)
+        {
+            return zms.SYS_CzyLogowanieOk_prv(user, g, stanowisko, Password, "ActEMpMw");
+        }
+
+        [WebMethod]
+        public string Wypisz_kierowcy_konh_skrot(string user, string g, string idurzadzenia, string kurs)
+        {
+
+            string ktok = "";
+            string kier;
+
+            try
+            {
+                if (!pb1.IsTokenOkIU(user, g, idurzadzenia))
+                {
+                    return "Błąd";
+                }
+
+                DateTime dmwp;
+                DateTime dt = DateTime.Today; dmwp = dt.Date;
+                dt = DateTime.Now; if (dt.Hour >= hourgraniczna) { dt = DateTime.Today; dt = dt.Date; dmwp = dt.AddDays(1); }
+
+                kier = "Select t.[nazwa_trasy] from S_trasyzam as t WHERE t.ID_KierTr<0 and t.active=-1 ";
+                kier = kier + " and  isnull((select sum(dzz.ilosc"+kurs+")";
+                kier += " from [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id = dzz.zam_id";
+                kier += " left join [dok_zam_kierowcy] as dzk on dz.zam_id = dzk.zam_id";
+                kier = kier + " where dzk.kier_id"+kurs+"= t.ID_KierTr";
+                kier = kier + " and dzz.ilosc" + kurs + ">0";
+                kier = kier + " and " + zmr.Dat(user, g, idurzadzenia, dmwp.Date, "Dz.DATA", dmwp.Date);
+                kier += " ),0)>0";
+
+                string[] kol = { "nazwa_trasy" };
+
+                ktok = this.pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, kier, kol);
+                return ktok;
+            }
+            catch (Exception e)
+            {
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Wypisz_kierowcy_konh_skrot:" + e.ToString());
+                return "Błąd";
+            }
+
+        }
+
+        [WebMethod]
+        public string Wypisz_odbiorcy_konh_skrot(string user, string g, string idurzadzenia, string kurs, string trasa)
+        {
+
+            string ktok = "";
+            string kier;
+
+            try
+            {
+                if (!pb1.IsTokenOkIU(user, g, idurzadzenia))
+                {
+                    return "Błąd";
+                }
+
+                DateTime dmwp;
+                DateTime dt = DateTime.Today; dmwp = dt.Date;
+                dt = DateTime.Now; if (dt.Hour >= hourgraniczna) { dt = DateTime.Today; dt = dt.Date; dmwp = dt.AddDays(1); }
+
+                kier = @"Select DISTINCT t.konh_naz_skrot 
+                    +' ~~ ' + 
+                    isnull((
+                select top 1 ddout_numer from dok_mp as mp where mp.konh_id=dz.konh_id and year(mp.ddout_data_wyst)=year(dz.data) and month(mp.ddout_data_wyst)=month(dz.data) and day(mp.ddout_data_wyst)=day(dz.data)
+                    and mp.zmiany_nr=" + kurs + @"
+                ),'') as  kkkkk,t.konh_naz_skrot ";
+
+                kier += " from [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id = dzz.zam_id inner join kontrahenci as  t on dz.konh_id=t.konh_id";
+                kier += " left join [dok_zam_kierowcy] as dzk on dz.zam_id = dzk.zam_id";
+                kier = kier + " where dzz.ilosc"+kurs+">0";
+                kier = kier + " and (Select top 1 1 from S_trasyzam as t WHERE t.ID_KierTr<0 and t.ID_KierTr=dzk.kier_id" + kurs + " and t.[nazwa_trasy]='" + zmr.ReplaceAmrykany(trasa) + "')=1";
+                kier = kier + " and " + zmr.Dat(user, g, idurzadzenia, dmwp.Date, "Dz.DATA", dmwp.Date);
+                kier += " order by t.konh_naz_skrot";
+
+                string[] kol = { "konh_naz_skrot" };
+
+                ktok = this.pb1.SQL_Select_ciag_PZ_pusta(user,g,idurzadzenia,kier, kol);
+                return ktok;
+            }
+            catch (Exception e)
+            {
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Wypisz_odbiorcy_konh_skrot:" + e.ToString());
+                return "Błąd";
+            }
+        }
+
+        [WebMethod]
+        public string WydaiaPrzyjeciaMWMP(string user, string g, string idurzadzenia, string kier_skrot, string rodzaj, string Magazyn, string Sklep,string GrupaProd, string kurs, string tryb, string GrupaProdDZ, string Konh_naz_skrot, string konh_naz_skrot_pozycji)
+        {
+            string towar;
+
+            DateTime dmwp;
+            DateTime dt = DateTime.Today; dmwp = dt.Date;
+            dt = DateTime.Now; if (dt.Hour >= hourgraniczna) { dt = DateTime.Today; dt = dt.Date; dmwp = dt.AddDays(1); }
+
+            try
+            {
+
+                if (!pb1.IsTokenOkIU(user,g,idurzadzenia, "WydaiaPrzyjeciaMWMP"))
+                {
+                    return "Błąd";
+                }
+
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:WydaiaPrzyjeciaMWMP:1");
+
+                string pom_zu;
+
+                pom_zu = string.Format(@"and k.nazwa_trasy= '" + zmr.ReplaceAmrykany(kier_skrot) + "' and d.zmiany_nr ='" + zmr.ReplaceAmrykany(kurs) + "'", user);
+                pom_zu = pom_zu + " and d.id_sklepu=" + zms.SYS_KID(user,g,idurzadzenia, zmr.ReplaceAmrykany(Sklep));
+                pom_zu = pom_zu + " and d.ID_GRPROD=" + zms.SYS_GrProdID(user, g, idurzadzenia, zmr.ReplaceAmrykany(GrupaProd)); ;
+                pom_zu = pom_zu + " and d.MAGAZYN_ID=" + zms.SYS_MagID(user, g, idurzadzenia, zmr.ReplaceAmrykany(Magazyn));
+                
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:WydaiaPrzyjeciaMWMP:2");
+
+                string pom_zu_dz;
+                string konh; string pkonh;
+
+                pom_zu_dz = string.Format(@"and k.nazwa_trasy= '" + zmr.ReplaceAmrykany(kier_skrot) + "' and d.zmiany_nr ='" + zmr.ReplaceAmrykany(kurs) + "'", user);
+                pom_zu_dz = pom_zu_dz + " and d.id_sklepu=" + zms.SYS_KID(user, g, idurzadzenia, zmr.ReplaceAmrykany(Sklep));
+                pom_zu_dz = pom_zu_dz + " and d.ID_GRPROD=" + zms.SYS_GrProdID(user, g, idurzadzenia, zmr.ReplaceAmrykany(GrupaProdDZ)); ;
+                pom_zu_dz = pom_zu_dz + " and d.MAGAZYN_ID=" + zms.SYS_MagID(user, g, idurzadzenia, zmr.ReplaceAmrykany(Magazyn));
+
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:WydaiaPrzyjeciaMWMP:" + Konh_naz_skrot);
+
+                konh = "konh_id=" + zms.SYS_KID(user, g, idurzadzenia, zmr.ReplaceAmrykany(Konh_naz_skrot));
+                pkonh = "zkonh_id=" + zms.SYS_KID(user, g, idurzadzenia, zmr.ReplaceAmrykany(konh_naz_skrot_pozycji));
+
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:WydaiaPrzyjeciaMWMP:" + pkonh);
+
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:WydaiaPrzyjeciaMWMP:3");
+
+                towar = @"
+                    Select prod_naz_skrot +' ~~ ' +prod_nazwa_id + '~~wyd:~~ ' + wyd + '~~przyj:~~ ' + prz + '~~kier:~~ ' + kie + '~~grupa:~~ ' + grupa + '~~modyfikowano:~~ ' + (case when przmod=0 then '0' else '1' end)   as opis                      
+                From
+
+                (Select top 99999 
+                p.prod_naz_skrot 
+                ,p.prod_nazwa_id
+                ,p.prod_numer_id
+                ,isnull(
+                (select replace(CAST(sum(dz.zddout_ilosc) AS decimal(19,3)),'.','.') as Ilosc FROM [dok_mw_zawart] as dz inner join dok_mw as d on dz.ddout_id=d.ddout_id inner join s_trasyzam as K on K.ID_KierTr=d.id_trasy where dz.prod_id=p.Prod_id 
+                  " + pom_zu + @"
+                  and " + zmr.Dat(user, g, idurzadzenia, dmwp.Date, "D.ddout_data_wyst", dmwp.Date) + @"
+                  and dz." + pkonh + @"
+                )
+                ,'') as wyd
+                ,isnull(
+                (select replace(CAST(sum(dz.zddout_ilosc) AS decimal(19,3)),'.','.') as Ilosc FROM [dok_mp_zawart] as dz inner join dok_mp as d on dz.ddout_id=d.ddout_id inner join s_trasyzam as K on K.ID_KierTr=d.id_trasy where dz.prod_id=p.Prod_id  
+                  " + pom_zu + @"
+                  and " + zmr.Dat(user, g, idurzadzenia, dmwp.Date, "D.ddout_data_wyst", dmwp.Date) + @"
+                  and dz." + pkonh + @"
+                  )
+                ,'') as prz
+                ,isnull(
+                (select sum(1) FROM [dok_mp_zawart] as dz inner join dok_mp as d on d.ddout_id=dz.ddout_id inner join s_trasyzam as K on K.ID_KierTr=d.id_trasy where           dz.prod_id=p.Prod_id 
+                    " + pom_zu + @"
+                    and " + zmr.Dat(user, g, idurzadzenia, dmwp.Date, "D.ddout_data_wyst", dmwp.Date) + @"
+                    and dz.zdata_operacji<>dz.zdata_utworzenia
+                    and dz." + pkonh + @"
+                )
+                ,0) as przmod
+                ,replace(CAST(
+
+                    isnull(
+                    (select sum(dz.zddout_ilosc-dz.zddout_ilosc_braki) as Ilosc FROM [dok_dz_zawart] as dz inner join dok_dz as d on d.ddout_id=dz.ddout_id inner join s_trasyzam as K on K.ID_KierTr=d.id_trasy where dz.prod_id=p.Prod_id 
+                    " + pom_zu_dz + @"
+                    and " + zmr.Dat(user, g, idurzadzenia, dmwp.Date, "D.ddout_data_wyst", dmwp.Date) + @"
+                    and d." + konh + @"
+                    )
+                   ,0)
+                    +isnull(
+                    (select sum(dz.zddout_ilosc-dz.zddout_ilosc_braki)  as Ilosc FROM [dok_pw_zawart] as dz inner join dok_pw as d on d.ddout_id=dz.ddout_id inner join s_trasyzam as K on K.ID_KierTr=d.id_trasy where dz.prod_id=p.Prod_id 
+                    " + pom_zu_dz + @"
+                    and " + zmr.Dat(user, g, idurzadzenia, dmwp.Date, "D.ddout_data_wyst", dmwp.Date) + @"
+                    and d." + konh + @"
+                    )
+                    ,0)
+                AS decimal(19,3)),'.','.')
+                as kie 
+                ,p.grupa
+                from Produkty as P ";
+
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:WydaiaPrzyjeciaMWMP:4");
+
+                towar = towar + String.Format(@" Where p.prod_on<>0 
+                                            and p.Rodzaj='{1}'"
+                    , zmr.ReplaceAmrykany(kier_skrot)
+                    , zmr.ReplaceAmrykany(rodzaj)
+                    , zmr.ReplaceAmrykany(Magazyn)
+                    , zmr.ReplaceAmrykany(Sklep)
+                    , zmr.ReplaceAmrykany(GrupaProd)
+                    , zmr.ReplaceAmrykany(kurs)
+                    );
+
+                towar = towar + " and ID_GRPROD=" + zms.SYS_GrProdID(user, g, idurzadzenia, zmr.ReplaceAmrykany(GrupaProd));
+
+                if (tryb.Equals("1"))
+                {
+                    towar = towar + String.Format(@" and (
+                      isnull((select sum(dz.zddout_ilosc) FROM [dok_mp_zawart] as dz inner join dok_mp as d on dz.ddout_id=d.ddout_id inner join s_trasyzam as K on K.ID_KierTr=d.id_trasy where dz.prod_id=p.Prod_id 
+                      " + pom_zu + @"
+                      and " + zmr.Dat(user, g, idurzadzenia, dmwp.Date, "D.ddout_data_wyst", dmwp.Date) + @"
+                      and dz." + pkonh + @"
+                      ),0)<>0
+                      or 
+                      isnull((select sum(dz.zddout_ilosc) FROM [dok_mw_zawart] as dz inner join dok_mw as d on dz.ddout_id=d.ddout_id inner join s_trasyzam as K on K.ID_KierTr=d.id_trasy where dz.prod_id=p.Prod_id  
+                      " + pom_zu + @"
+                      and " + zmr.Dat(user, g, idurzadzenia, dmwp.Date, "D.ddout_data_wyst", dmwp.Date) + @"
+                      and dz." + pkonh + @"
+                       ),0)<>0
+                      or 
+                      isnull((select sum(dz.ilosc_na_magazyn) FROM [dok_mw_zawart] as dz inner join dok_mw as d on dz.ddout_id=d.ddout_id inner join s_trasyzam as K on K.ID_KierTr=d.id_trasy where dz.prod_id=p.Prod_id 
+                      " + pom_zu + @"
+                        and " + zmr.Dat(user, g, idurzadzenia, dmwp.Date, "D.ddout_data_wyst", dmwp.Date) + @"
+                        and dz." + pkonh + @"
+                        ),0)<>0
+                      )");
+                }
+
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:WydaiaPrzyjeciaMWMP:5");
+
+                towar = towar + String.Format(@" group by p.prod_numer_id,p.prod_naz_skrot,p.prod_id,p.prod_nazwa_id,p.grupa) as ttt
+                        order by prod_numer_id");
+
+                string[] kol = { "opis" };
+                try
+                {
+                    towar = this.pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, towar, kol);
+                    return towar;
+                }
+                catch
+                {
+                    return "Błąd";
+                }
+            }
+            catch (Exception et)
+            {
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:WydaiaPrzyjeciaMWMP:" + et.ToString());
+                return "Błąd";
+            }
+
+
+        }
+
+        [WebMethod]
+        public string WydaiaPrzyjeciaMWMPKosze(string user, string g, string idurzadzenia, string kier_skrot, string rodzaj, string Magazyn, string Sklep, string GrupaProd, string kurs, string tryb)
+        {
+
+            string towar;
+
+            try
+            {
+
+                if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "WydaiaPrzyjeciaMWMP"))
+                {
+                    return "Błąd";
+                }
+
+                towar = string.Format(@"Select prod_naz_skrot +' ~~ ' +prod_nazwa_id + '~~bo:~~ ' + bo + '~~wyd:~~ ' + wyd + '~~przyj:~~ ' + prz  as opis 
+                        From
+                        (Select top 99999 p.prod_naz_skrot ,p.prod_nazwa_id,p.prod_numer_id
+                        ,replace(CAST(   (isnull((select sum(dz.zddout_ilosc)  FROM [dok_mw_zawart] as dz inner join dok_mw as d on dz.ddout_id=d.ddout_id inner join s_trasyzam as K on K.ID_KierTr=d.id_trasy where dz.prod_id=p.Prod_id and k.nazwa_trasy= '{0}' and zmiany_nr='{5}' and MAGAZYN_ID=isnull((select top 1 mag_id from s_magazyny where nazwa='{2}'),0) 
+                         and id_sklepu=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{3}'),0)  
+                         and ID_GRPROD =isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{4}'),0) 
+                         and year(ddout_data_wyst)=year(getdate())),0)
+                                         -isnull((select sum(dz.zddout_ilosc)  FROM [dok_mp_zawart] as dz inner join dok_mp as d on dz.ddout_id=d.ddout_id inner join s_trasyzam as K on K.ID_KierTr=d.id_trasy where dz.prod_id=p.Prod_id and k.nazwa_trasy= '{0}' and zmiany_nr='{5}' and MAGAZYN_ID=isnull((select top 1 mag_id from s_magazyny where nazwa='{2}'),0) and id_sklepu=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{3}'),0)  and ID_GRPROD =isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{4}'),0) and year(ddout_data_wyst)=year(getdate())),0)
+                                          ) AS decimal(19,3)),'.','.') as bo
+                        ,isnull((select replace(CAST(sum(dz.zddout_ilosc)  AS decimal(19,3)),'.','.') as Ilosc FROM [dok_mw_zawart] as dz inner join dok_mw as d on dz.ddout_id=d.ddout_id inner join s_trasyzam as K on K.ID_KierTr=d.id_trasy where dz.prod_id=p.Prod_id and k.nazwa_trasy= '{0}' and zmiany_nr='{5}' and MAGAZYN_ID=isnull((select top 1 mag_id from s_magazyny where nazwa='{2}'),0) and id_sklepu=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{3}'),0)  and ID_GRPROD =isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{4}'),0) and year(ddout_data_wyst)=year(getdate()) and month(ddout_data_wyst)=month(getdate())  and day(ddout_data_wyst)=day(getdate())),'') as wyd
+                        ,isnull((select replace(CAST(sum(dz.zddout_ilosc)  AS decimal(19,3)),'.','.') as Ilosc FROM [dok_mp_zawart] as dz inner join dok_mp as d on dz.ddout_id=d.ddout_id inner join s_trasyzam as K on K.ID_KierTr=d.id_trasy where dz.prod_id=p.Prod_id and k.nazwa_trasy= '{0}' and zmiany_nr='{5}' and MAGAZYN_ID=isnull((select top 1 mag_id from s_magazyny where nazwa='{2}'),0) and id_sklepu=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{3}'),0)  and ID_GRPROD =isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{4}'),0) and year(ddout_data_wyst)=year(getdate()) and month(ddout_data_wyst)=month(getdate())  and day(ddout_data_wyst)=day(getdate())),'') as prz
+                        from Produkty as P "
+                , zmr.ReplaceAmrykany(kier_skrot)
+                , zmr.ReplaceAmrykany(rodzaj)
+                , zmr.ReplaceAmrykany(Magazyn)
+                , zmr.ReplaceAmrykany(Sklep)
+                , zmr.ReplaceAmrykany(GrupaProd)
+                , zmr.ReplaceAmrykany(kurs)
+                );
+
+                towar = towar + String.Format(@"Where p.prod_on<>0 
+                            and p.Rodzaj='{1}' 
+                            "
+                    , zmr.ReplaceAmrykany(kier_skrot)
+                    , zmr.ReplaceAmrykany(rodzaj)
+                    , zmr.ReplaceAmrykany(Magazyn)
+                    , zmr.ReplaceAmrykany(Sklep)
+                    , zmr.ReplaceAmrykany(GrupaProd)
+                    , zmr.ReplaceAmrykany(kurs)
+                    );
+
+                if (tryb.Equals(""))
+                {
+                    towar = towar + String.Format(@" and (
+                                 isnull((select sum(dz.zddout_ilosc) FROM [dok_mw_zawart] as dz inner join dok_mw as d on dz.ddout_id=d.ddout_id inner join s_trasyzam as K on K.ID_KierTr=d.id_trasy where dz.prod_id=p.Prod_id and k.nazwa_trasy= '{0}' and zmiany_nr='{5}' and MAGAZYN_ID=isnull((select top 1 mag_id from s_magazyny where nazwa='{2}'),0) and id_sklepu=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{3}'),0)  and ID_GRPROD =isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{4}'),0) and year(ddout_data_wyst)=year(getdate()) ),0)<>0
+                                 or isnull((select sum(dz.zddout_ilosc) FROM [dok_mp_zawart] as dz inner join dok_mp as d on dz.ddout_id=d.ddout_id inner join s_trasyzam as K on K.ID_KierTr=d.id_trasy where dz.prod_id=p.Prod_id and k.nazwa_trasy= '{0}' and zmiany_nr='{5}' and MAGAZYN_ID=isnull((select top 1 mag_id from s_magazyny where nazwa='{2}'),0) and id_sklepu=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{3}'),0)  and ID_GRPROD =isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{4}'),0) and year(ddout_data_wyst)=year(getdate()) ),0)<>0
+                                )"
+                    , zmr.ReplaceAmrykany(kier_skrot)
+                    , zmr.ReplaceAmrykany(rodzaj)
+                    , zmr.ReplaceAmrykany(Magazyn)
+                    , zmr.ReplaceAmrykany(Sklep)
+                    , zmr.ReplaceAmrykany(GrupaProd)
+                    , zmr.ReplaceAmrykany(kurs)
+                    );
+                }
+
+                towar = towar + String.Format(@"group by p.prod_numer_id,p.prod_naz_skrot,p.prod_id,p.prod_nazwa_id) as ttt
+                        order by ttt.prod_numer_id"
+                        , zmr.ReplaceAmrykany(kier_skrot)
+                        , zmr.ReplaceAmrykany(rodzaj)
+                        , zmr.ReplaceAmrykany(Magazyn)
+                        , zmr.ReplaceAmrykany(Sklep)
+                        , zmr.ReplaceAmrykany(GrupaProd)
+                        , zmr.ReplaceAmrykany(kurs)
+                        );
+
+                string[] kol = { "opis" };
+                try
+                {
+                    towar = this.pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, towar, kol);
+                    return towar;
+                }
+                catch
+                {
+                    return "Błąd";
+                }
+            }
+            catch(Exception e)
+            {
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:WydaiaPrzyjeciaMWMPKosze:" + e.ToString());
+                return "Błąd";
+            }
+
+        }
+
+        [WebMethod]
+        public string Dodaj_DOK_trasa(string user, string g, string idurzadzenia, string Tablica, string trasa, string Magazyn, string Sklep, string GrupaProd, string Status, string kurs, string mwp_id,string konh_naz_skrot)
+        {
+
+            if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Dodaj_DOK_trasa"))
+            {
+                return "Błąd";
+            }
+
+            try
+            {
+
+                pb1.dologuIU(user, g, idurzadzenia, trasa);
+
+
+                if (Status.Equals(""))
+                {
+                    Status = "1";
+                }
+
+                Status = "0";
+
+                pb1.dologuIU(user, g, idurzadzenia, Magazyn);
+
+                string odb_skrot;
+
+                string min_skrot = "0";
+
+
+                if (!trasa.Equals(""))
+                {
+                    string trasa_skrot = string.Format(" select top 1 [kier_id{2}] as kier FROM [trasy_dni]  where id_trasy=isnull((Select top 1 ID_KierTr from [s_trasyzam] WHERE nazwa_trasy = '{0}'),0) and  ID_GRPROD=isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{1}'),0) ", zmr.ReplaceAmrykany(trasa), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(kurs));
+
+                    trasa_skrot += @"order by data desc";
+
+                    string[] kol2 = { "kier" };
+                    string[] trasa_skrot_dane = pb1.SQL_Select(user, g, idurzadzenia, trasa_skrot, kol2);
+                    try
+                    {
+
+                        if (trasa_skrot_dane[0].Equals("Błąd"))
+                        {
+                            pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:eMAG_Dodaj_DOK_konh_naz_skrot - Bład w zapytaniu odczyt kier_id");
+                            return "Błąd";
+                        }
+
+                        min_skrot = trasa_skrot_dane[0];
+
+                        if (min_skrot.Equals(""))
+                        {
+                            min_skrot = "0";
+                        }
+
+                        if (min_skrot.Equals("0"))
+                        {
+
+                            string trasa_skrot_b = string.Format(" select top 1 [kier_id{2}] as kier FROM [trasy_dni]  where id_trasy=isnull((Select top 1 ID_KierTr from [s_trasyzam] WHERE nazwa_trasy = '{0}'),0) and  ID_GRPROD=0 order by data desc", zmr.ReplaceAmrykany(trasa), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(kurs));
+
+                            string[] kol2b = { "kier" };
+                            string[] trasa_skrot_danyb = pb1.SQL_Select(user, g, idurzadzenia, trasa_skrot_b, kol2b);
+                            try
+                            {
+
+                                if (trasa_skrot_danyb[0].Equals("Błąd"))
+                                {
+                                    pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:eMAG_Dodaj_DOK_konh_naz_skrot - Bład w zapytaniu odczyt kier_id");
+                                    return "Błąd";
+                                }
+
+                                min_skrot = trasa_skrot_danyb[0];
+
+                                if (min_skrot.Equals(""))
+                                {
+                                    min_skrot = "0";
+                                }
+                            }
+                            catch(Exception exc)
+                            {
+                                pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:eMAG_Dodaj_DOK_konh_naz_skrot - Bład w zapytaniu odczyt kier_id:" + exc.ToString());
+                                return "Błąd";
+                            }
+                    
+
+                        }
+
+                    }
+                    catch(Exception exb)
+                    {
+                        pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:eMAG_Dodaj_DOK_konh_naz_skrot - Bład w zapytaniu odczyt kier_id:" + exb.ToString());
+                        return "Błąd";
+                    }
+
+                }
+
+
+                 odb_skrot = "SELECT top 1 DDOUT_ID FROM {3} where id_trasy=isnull((select top 1 ID_KierTr from [S_trasyzam] as kie where [NAZWA_TRASY]='{0}'),0) and year(ddout_data_wyst)=year(getdate()) and month(ddout_data_wyst)=month(getdate())  and day(ddout_data_wyst)=day(getdate())" +
+                        " and MAGAZYN_ID=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)" +
+                        " and id_sklepu=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{10}'),0)" +
+                        " and ID_GRPROD =isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{6}'),0)" +
+                        " and mwp_id={11}" +
+                        " and  zmiany_nr='{9}'" +
+                        "";
+
+                string odb_skrot2 = String.Format(
+                    odb_skrot
+                        , zmr.ReplaceAmrykany(trasa)
+                        , System.DateTime.Now.Month.ToString()
+                        , System.DateTime.Now.Year.ToString()
+                        , zmr.ReplaceAmrykany(Tablica)
+                        , zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn))
+                        , zmr.ReplaceAmrykany(Status)
+                        , zmr.ReplaceAmrykany(GrupaProd)
+                        , zmr.ReplaceAmrykany(Magazyn)
+                        , zmr.ReplaceAmrykany(user)
+                        , zmr.ReplaceAmrykany(kurs)
+                        , zmr.ReplaceAmrykany(Sklep)
+                        , zmr.ReplaceAmrykany(mwp_id)
+                        );
+
+                if (!konh_naz_skrot.Equals(""))
+                {
+                    odb_skrot2 = odb_skrot2 + String.Format("and konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)", zmr.ReplaceAmrykany(konh_naz_skrot));
+                }
+
+                odb_skrot2 = odb_skrot2 + String.Format("order by DDOUT_ID desc");
+
+                
+
+                string[] kol1o = { "DDOUT_ID" };
+                string[] pole_dostepnosci_o =pb1.SQL_Select(user, g, idurzadzenia, odb_skrot2, kol1o);
+   
+                try
+                {
+                    pb1.dologuIU(user, g, idurzadzenia, pole_dostepnosci_o[0]);
+                    if (zmr.varlong(pole_dostepnosci_o[0]) > 0)
+                    {
+                        return pole_dostepnosci_o[0];
+                    }
+                }
+                catch
+                {
+                }
+
+                string sql_mainq = "";
+
+                string konhdodaj = min_skrot;
+
+                if (!konh_naz_skrot.Equals(""))
+                {
+                    konhdodaj = String.Format("isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)", zmr.ReplaceAmrykany(konh_naz_skrot));
+                }
+
+                sql_mainq = String.Format(@"
+                                    Insert into [{3}](konh_id,DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,id_trasy,Kier_ID,STATUS_ID,MAGAZYN_ID,ID_GRPROD,DDOUT_NUMER,num_ndok,FAKOUT_WYST,zmiany_nr,id_sklepu,mwp_id,smz_id) 
+                                    Values(
+                                    {12}
+                                    ,getdate()
+                                    ,getdate()
+                                    ,isnull((select top 1 ID_KierTr from [S_trasyzam] as kie where [NAZWA_TRASY]='{0}'),0) 
+                                    ,{12}
+                                    ,'{5}'
+                                    ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
+                                    ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{6}'),0)
+                                    ,CONVERT(varchar(30),(isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and id_grprod=isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{6}'),0) and  smz_id=isnull((Select top 1 sm_id from [S_RODZAJ_MWP] WHERE S_RODZAJ_MWP.ID_MWP='{11}'),0)),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'+(case when '{6}'='' then '' else '/'+'{6}' end)+isnull((select top 1 '/'+nag_mp from S_SPOSOB_NUMERACJI as sm inner join S_RODZAJ_MWP as rm on sm.sm_id=rm.sm_id and rm.ID_MWP='{11}'),'')
+                                    ,isnull((select max(num_ndok) from {3} as d where year(d.ddout_data_wyst)={2} and d.magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)  and d.id_grprod=isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{6}'),0) and  d.smz_id=isnull((Select top 1 sm_id from [S_RODZAJ_MWP] WHERE S_RODZAJ_MWP.ID_MWP='{11}'),0)),0)+1
+                                    ,'{8}'
+                                    ,'{9}'
+                                    ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{10}'),0) 
+                                    ,{11}
+                                    ,isnull((Select top 1 sm_id from [S_RODZAJ_MWP] WHERE S_RODZAJ_MWP.ID_MWP='{11}'),0) 
+                                    )"
+                    , zmr.ReplaceAmrykany(trasa)
+                    , System.DateTime.Now.Month.ToString()
+                    , System.DateTime.Now.Year.ToString()
+                    , zmr.ReplaceAmrykany(Tablica)
+                    , zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn))
+                    , zmr.ReplaceAmrykany(Status)
+                    , zmr.ReplaceAmrykany(GrupaProd)
+                    , zmr.ReplaceAmrykany(Magazyn)
+                    , zmr.ReplaceAmrykany(user)
+                    , zmr.ReplaceAmrykany(kurs)
+                    , zmr.ReplaceAmrykany(Sklep)
+                    , zmr.ReplaceAmrykany(mwp_id)
+                    , konhdodaj
+                    );
+
+
+
+                string wynik = this.pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql_mainq);
+
+                if (wynik.Equals("wykonano"))
+                {
+                    string sql_do = String.Format("SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", Tablica);
+                    string[] kol_2 = { "DDOUT_ID" };
+
+                    string[] pole_dostepnosci_do = this.pb1.SQL_Select(user, g, idurzadzenia, sql_do, kol_2);
+                    try
+                    {
+
+                        pb1.dologuIU(user, g, idurzadzenia, pole_dostepnosci_do[0]);
+
+                        return pole_dostepnosci_do[0];
+                    }
+                    catch (Exception do_exc)
+                    {
+                        pb1.dologuBłądIU(user, g, idurzadzenia, "Bład odczytu numeru dodanego dokumentu (1029j):" + do_exc.ToString());
+                        return "Błąd";
+                    }
+                }
+                else
+                {
+                    return wynik;
+                }
+            }
+            catch (Exception exw)
+            {
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Dodaj_DOK:" + exw.ToString());
+                return "Błąd";
+            }
+        }
+
+        [WebMethod]
+        public string Magazyn_Wypisz_Kursy(string user, string g, string idurzadzenia)
+        {
+            try
+            {
+
+                if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Magazyn_Wypisz_Kursy"))
+                {
+                    return "Błąd";
+                }
+
+                return "1"+"#"+"2"+"#"+"3"+"#";
+            }
+            catch(Exception eri)
+            {
+                pb1.dologuBłądIU(user, g, idurzadzenia, "BłądMagazyn_Wypisz_Kursy:" + eri.ToString());
+                return "Błąd";
+            }
+        }
+
+        //Logowanie dla stanowisk
+        //Czy zalogowano poprawnie.
+        [WebMethod]
+        public string SYS_CzyLogowanieOk(string user, string g, string idurzadzenia, string stanowisko, string Password)
+        {
+            return zms.SYS_CzyLogowanieOk_prv(user, g, stanowisko, Password, "ActEMpMw");
+        }
+
+        [WebMethod]
+        public string SYS_Wyloguj(string user, string g, string idurzadzenia)
+        {
+            try
+            {
+                string errorw = zms.SYS_Wyloguj_prv(user, g, idurzadzenia,"ActEMpMw");
+
+                if (errorw.Equals(""))
+                {
+                    errorw = "!pusta!";
+                }
+
+                return errorw;
+            }
+            catch (Exception eli)
+            {
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:eSYS_Wyloguj" + eli.ToString());
+                return "Błąd";
+            }
+        }
+
+        [WebMethod]
+        public string SYS_ListaUserow(string user, string g, string idurzadzenia, string stanowisko, string Lokalizacja, string token)
+        {
+            return zms.SYS_ListaUserow(user, g, idurzadzenia, stanowisko, Lokalizacja, "ActEMpMw");
+        }
+        #endregion
+    }
+}
