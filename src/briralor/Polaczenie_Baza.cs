@@ -3,6 +3,9 @@ using System.IO;
 using System.Data;
 using System.Data.SqlClient;
 using System.Collections.Generic;
+using System.Configuration;
+using System.Net.Configuration;
+using System.Net.Mail;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
@@ -214,7 +217,24 @@ namespace briralor
        
         public static void Wyślij(string user, string g, string idurzadzenia, string wiadomość, string temat)
         {
-            
+            //raport pocztą: nadawca i sposób wysyłki w system.net/mailSettings, odbiorca w appSettings RaportDo
+            string odbiorca = ConfigurationManager.AppSettings["RaportDo"] ?? "";
+            if (odbiorca.Equals("")) { return; }
+            SmtpSection ustawienia = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
+            using (SmtpClient klient = new SmtpClient())
+            using (MailMessage raport = new MailMessage())
+            {
+                if (ustawienia.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)
+                {
+                    //katalog odbioru liczony od folderu aplikacji
+                    klient.DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory;
+                    klient.PickupDirectoryLocation = Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ustawienia.SpecifiedPickupDirectory.PickupDirectoryLocation)).FullName;
+                }
+                raport.To.Add(odbiorca);
+                raport.Subject = temat;
+                raport.Body = wiadomość;
+                klient.Send(raport);
+            }
         }
 
       private string Czy_sie_zgadza(string user, string g, string idurzadzenia, string pole)
