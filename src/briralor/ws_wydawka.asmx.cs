@@ -1000,10 +1000,10 @@ namespace briralor
                                 from  [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id=dzz.zam_id  
                                 left join [dok_zam_kierowcy] as dzk on dz.zam_id=dzk.zam_id  
                                     where dzz.prod_id=p.prod_id
+                                    {2}
                                     {3}
                                     ) ,0)<>0
-                                    {2}
-                        order by p.prod_numer_id", zmr.ReplaceAmrykany(kier_skrot), TylkoCyfry(kurs), fil1, " and " + zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.DATA", dzien.Date));
+                        ", zmr.ReplaceAmrykany(kier_skrot), TylkoCyfry(kurs), fil1, " and " + zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.DATA", dzien.Date));
                 } else if (tryb == "niewydane")
                 {
                     zapyt = string.Format(@"SELECT 
@@ -1093,11 +1093,11 @@ namespace briralor
                 {
                     if (actewydawka_opcja.Equals("1"))
                     {
-                        zapyt = zapyt + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + fil_idgrprod1 + " or pp.rodzaj='T'))=1";
+                        zapyt = zapyt + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + zms.SYS_GrProdID(user, g, idurzadzenia, fil_idgrprod1) + " or pp.rodzaj='T'))=1";
                     }
                     else
                     {
-                        zapyt = zapyt + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + fil_idgrprod1 + " ))=1";
+                        zapyt = zapyt + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + zms.SYS_GrProdID(user, g, idurzadzenia, fil_idgrprod1) + " ))=1";
                     }
                 }
 
