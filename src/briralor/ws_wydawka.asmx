@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="ws_wydawka.asmx.cs" Class="briralor.ws_wydawka" %>
