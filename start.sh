@@ -28,7 +28,7 @@ przygotuj() {
 zastepstwo() {
   dotnet "$ZASTEPSTWO" --schemat "$1" "$KORZEN/src/briralor/schemat.sql"
   if ! (exec 3<>/dev/tcp/127.0.0.1/1433) 2>/dev/null; then
-    nohup dotnet "$ZASTEPSTWO" >"$URUCHOM/zastepstwo.log" 2>&1 &
+    nohup dotnet "$ZASTEPSTWO" >"$URUCHOM/zastepstwo.log" 2>&1 </dev/null &
     for _ in $(seq 60); do (exec 3<>/dev/tcp/127.0.0.1/1433) 2>/dev/null && return; sleep 1; done
     echo "zastępstwo SQL Servera nie wystartowało" >&2; return 1
   fi
@@ -61,10 +61,10 @@ http {
   }
 }
 EOF
-  (cd "$aplikacja" && nohup fastcgi-mono-server4 /applications=/:"$aplikacja" /socket=tcp:127.0.0.1:"$3" >"$katalog/fastcgi.log" 2>&1 &)
+  nohup fastcgi-mono-server4 /applications=/:"$aplikacja" /socket=tcp:127.0.0.1:"$3" >"$katalog/fastcgi.log" 2>&1 </dev/null &
   nginx -c "$katalog/nginx.conf"
   for _ in $(seq 120); do
-    curl -sf "http://127.0.0.1:$2/$4?wsdl" >/dev/null && { echo "$1: http://127.0.0.1:$2/$4"; return; }
+    curl -sf -m 60 "http://127.0.0.1:$2/$4?wsdl" >/dev/null && { echo "$1: http://127.0.0.1:$2/$4"; return; }
     sleep 1
   done
   echo "$1 nie odpowiada, zob. $katalog" >&2; return 1

@@ -62,8 +62,8 @@ create operator + (leftarg = text, rightarg = text, function = tekst_plus);
         return sb.ToString();
     }
 
-    // indeks, na którym kończy się wyrażenie od indeksu i: przecinek, ')' lub ';' na tym samym poziomie nawiasów;
-    // dla selecta (wywołanie z NaPostgres) przecinki w liście kolumn nie kończą, więc liczy się tylko ')' i ';'
+    // indeks, na którym kończy się wyrażenie od indeksu i: ')' zamykający poziom, ';' albo (gdy przecinek) ',' na tym poziomie;
+    // bez przecinka: koniec selecta albo całego nawiasu convert(...)
     static int Koniec(List<string> t, int i, bool przecinek = true)
     {
         int glebokosc = 0;
