@@ -178,9 +178,9 @@ static class Program
             czytnik.Close();
             odp.Done(czytnik.RecordsAffected >= 0 ? 0x10 : 0, Math.Max(czytnik.RecordsAffected, 0));
         }
-        catch (PostgresException e)
+        catch (Exception e)
         {
-            odp.Blad(e.MessageText + " [" + tsql + "]", 16);
+            odp.Blad(((e as PostgresException)?.MessageText ?? e.Message) + " [" + tsql + "]", 16);
             odp.Done(0x02, 0);
         }
     }
