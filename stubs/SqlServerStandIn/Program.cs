@@ -13,7 +13,7 @@ using Npgsql;
 static class Program
 {
     static readonly string Postgres = Environment.GetEnvironmentVariable("ZASTEPSTWO_PG") ?? "Host=/var/run/postgresql;Username=root;Pooling=false";
-    const int RozmiarPakietu = 4096;
+    public const int RozmiarPakietu = 4096;
 
     static async Task Main(string[] args)
     {
@@ -220,7 +220,7 @@ class Tokeny
     {
         Token(0xE3, t => { t.Write((byte)1); t.Write((byte)nazwa.Length); t.Write(Encoding.Unicode.GetBytes(nazwa)); t.Write((byte)0); });
         Token(0xE3, t => { t.Write((byte)7); t.Write((byte)5); t.Write(Kolacja); t.Write((byte)0); });
-        string rozmiar = "4096";
+        string rozmiar = Program.RozmiarPakietu.ToString();
         Token(0xE3, t => { t.Write((byte)4); t.Write((byte)4); t.Write(Encoding.Unicode.GetBytes(rozmiar)); t.Write((byte)4); t.Write(Encoding.Unicode.GetBytes(rozmiar)); });
     }
 
