@@ -1,8 +1,8 @@
 // ZASTĘPSTWO SQL SERVERA (stand-in), nie część programu.
 // SQL Servera nie ma na tej maszynie, więc ten mały serwer udaje go wobec System.Data.SqlClient (Mono):
 // słucha na 127.0.0.1:1433, mówi tyle TDS 7.4, ile potrzeba klientowi (PRELOGIN bez szyfrowania, LOGIN7,
-// paczki SQL, wyniki jako kolumny NVARCHAR, błędy jako token ERROR), a każdą paczkę T-SQL po przełożeniu
-// (Przeklad.cs) wykonuje na lokalnej bazie PostgreSQL o nazwie bazy podanej przy logowaniu.
+// paczki SQL, sp_executesql z parametrami tekstowymi, wyniki jako kolumny NVARCHAR, błędy jako token ERROR), a każdą
+// paczkę T-SQL po przełożeniu (Przeklad.cs) wykonuje na lokalnej bazie PostgreSQL o nazwie bazy podanej przy logowaniu.
 //   SqlServerStandIn                      - serwer
 //   SqlServerStandIn --schemat BAZA PLIK  - zakłada bazę (gdy jej nie ma): funkcje zastępcze i schemat T-SQL z PLIKU
 using System.Net;
@@ -73,6 +73,10 @@ static class Program
                         case 0x01: // paczka SQL: ALL_HEADERS, potem tekst UCS-2
                             int naglowki = BitConverter.ToInt32(dane, 0);
                             Wykonaj(baza, Encoding.Unicode.GetString(dane, naglowki, dane.Length - naglowki), odp);
+                            break;
+                        case 0x03: // RPC: sp_executesql (SqlCommand z SqlParameter)
+                            var (tekst, parametry) = Rpc(dane);
+                            Wykonaj(baza, tekst, odp, parametry);
                             break;
                         case 0x06: // ATTENTION
                             odp.Done(0x20, 0);
@@ -156,12 +160,39 @@ static class Program
         }
     }
 
+    // RPC sp_executesql: ALL_HEADERS, 0xFFFF i numer procedury, flagi, potem parametry (nazwa, status, typ, wartość):
+    // @stmt, deklaracje parametrów i wartości; tekst NVARCHAR albo NTEXT. Wartości bez typu: typ ustala PostgreSQL z zapytania,
+    // tak jak SQL Server przekształca nvarchar porównywany z kolumną liczbową.
+    static (string, List<NpgsqlParameter>) Rpc(byte[] d)
+    {
+        int p = BitConverter.ToInt32(d, 0) + 6;
+        var wartosci = new List<NpgsqlParameter>();
+        while (p < d.Length)
+        {
+            string nazwa = Encoding.Unicode.GetString(d, p + 1, d[p] * 2);
+            p += 1 + d[p] * 2 + 1;
+            byte typ = d[p++];
+            if (typ != 0xE7 && typ != 0x63) throw new NotSupportedException("typ parametru RPC " + typ);
+            bool krotki = typ == 0xE7; // NVARCHAR: długość USHORT (0xFFFF = NULL), NTEXT: LONG (-1 = NULL); przed nią długość maks. i kolacja
+            p += krotki ? 2 + 5 : 4 + 5;
+            int n = krotki ? BitConverter.ToUInt16(d, p) : BitConverter.ToInt32(d, p);
+            p += krotki ? 2 : 4;
+            if (krotki && n == 0xFFFF) n = -1;
+            wartosci.Add(new NpgsqlParameter(nazwa, NpgsqlTypes.NpgsqlDbType.Unknown) { Value = n < 0 ? DBNull.Value : Encoding.Unicode.GetString(d, p, n) });
+            p += Math.Max(n, 0);
+        }
+        return ((string)wartosci[0].Value, wartosci.Skip(2).ToList());
+    }
+
     // paczkę wykonuje PostgreSQL; każdy wynik to kolumny NVARCHAR, na końcu DONE z liczbą zmienionych wierszy
-    static void Wykonaj(NpgsqlConnection baza, string tsql, Tokeny odp)
+    static void Wykonaj(NpgsqlConnection baza, string tsql, Tokeny odp, List<NpgsqlParameter> parametry = null)
     {
         try
         {
-            using var polecenie = new NpgsqlCommand(Przeklad.NaPostgres(tsql), baza);
+            // paczka w jednej transakcji (tak i tak wykonuje ją PostgreSQL; lock table z Przeklad wymaga jawnej)
+            using var transakcja = baza.BeginTransaction();
+            using var polecenie = new NpgsqlCommand(Przeklad.NaPostgres(tsql), baza, transakcja);
+            polecenie.Parameters.AddRange(parametry?.ToArray() ?? []);
             using var czytnik = polecenie.ExecuteReader();
             do
             {
@@ -176,6 +207,7 @@ static class Program
                 odp.Done(0x11, wierszy, 0xC1);
             } while (czytnik.NextResult());
             czytnik.Close();
+            transakcja.Commit();
             odp.Done(czytnik.RecordsAffected >= 0 ? 0x10 : 0, Math.Max(czytnik.RecordsAffected, 0));
         }
         catch (Exception e)

@@ -1,6 +1,6 @@
 // Część zastępstwa SQL Servera: przekład T-SQL, który wysyła program, na PostgreSQL.
-// Tylko to, czego używają zapytania programu: [nazwa], select [distinct] top N, convert(typ, x[, 120]),
-// nvarchar/datetime/identity(1,1); brakujące funkcje i + na tekście zakłada Funkcje raz w bazie.
+// Tylko to, czego używają zapytania programu: [nazwa] (]] to ]), select [distinct] top N, convert(typ, x[, 120]),
+// nvarchar/datetime/identity(1,1), tabela with (updlock, holdlock); brakujące funkcje i + na tekście zakłada Funkcje raz w bazie.
 using System.Text;
 
 static class Przeklad
@@ -12,6 +12,7 @@ create function year(timestamp) returns int language sql immutable as 'select ex
 create function month(timestamp) returns int language sql immutable as 'select extract(month from $1)::int';
 create function day(timestamp) returns int language sql immutable as 'select extract(day from $1)::int';
 create function replace(numeric, text, text) returns text language sql immutable as 'select replace($1::text, $2, $3)';
+create function scope_identity() returns numeric language sql volatile as 'select lastval()::numeric';
 create function tekst_plus(text, text) returns text language sql immutable as 'select $1 || $2';
 create operator + (leftarg = text, rightarg = text, function = tekst_plus);
 ";
@@ -31,7 +32,18 @@ create operator + (leftarg = text, rightarg = text, function = tekst_plus);
             przed[Koniec(t, n + 1, false)] += " limit " + t[n] + " ";
             t[j] = t[n] = "";
         }
-        return Pisz(t, przed, 0, t.Count) + przed[t.Count];
+        // tabela [as alias] with (updlock, holdlock) -> lock table na całą paczkę (PostgreSQL wykonuje ją w jednej transakcji),
+        // tak jak blokady zakresu SQL Servera trzymane do końca polecenia szeregują dwa równoczesne max()+1
+        string blokady = "";
+        for (int i = 0; i < t.Count; i++)
+        {
+            int n = Dalej(t, i);
+            if (!Jest(t, i, "with") || !Jest(t, n, "(") || !Jest(t, Dalej(t, n), "updlock")) continue;
+            int tabela = Jest(t, Wstecz(t, Wstecz(t, i)), "as") ? Wstecz(t, Wstecz(t, Wstecz(t, i))) : Wstecz(t, i);
+            blokady += "lock table " + t[tabela] + " in share row exclusive mode;";
+            for (int k = Koniec(t, n + 1, false); k >= i; k--) t[k] = "";
+        }
+        return blokady + Pisz(t, przed, 0, t.Count) + przed[t.Count];
     }
 
     static string Pisz(List<string> t, string[] przed, int od, int @do)
@@ -84,7 +96,14 @@ create operator + (leftarg = text, rightarg = text, function = tekst_plus);
         return i;
     }
 
-    // tokeny: '...' ('' w środku), [nazwa] jako nazwa, słowa, białe znaki, komentarze --, pojedyncze znaki
+    static int Wstecz(List<string> t, int i)
+    {
+        for (i--; i > 0 && string.IsNullOrWhiteSpace(t[i]); i--) { }
+        return i;
+    }
+
+    // tokeny: '...' ('' w środku), [nazwa] jako nazwa (w cudzysłowie, gdy ma inne znaki niż litery, cyfry i _), słowa, białe znaki,
+    // komentarze --, pojedyncze znaki
     static List<string> Tokeny(string s)
     {
         var t = new List<string>();
@@ -99,8 +118,11 @@ create operator + (leftarg = text, rightarg = text, function = tekst_plus);
             }
             else if (c == '[')
             {
-                j = s.IndexOf(']', i) + 1;
-                t.Add(s.Substring(i + 1, j - i - 2));
+                var nazwa = new StringBuilder();
+                for (; j < s.Length && (s[j] != ']' || (j + 1 < s.Length && s[j + 1] == ']' && ++j > 0)); j++) nazwa.Append(s[j]);
+                j++;
+                string n = nazwa.ToString();
+                t.Add(n.All(z => char.IsLetterOrDigit(z) || z == '_') ? n : "\"" + n.Replace("\"", "\"\"") + "\"");
                 continue;
             }
             else if (c == '-' && j < s.Length && s[j] == '-')
