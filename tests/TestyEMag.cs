@@ -8,7 +8,8 @@ namespace briralor.Testy
     public class TestyEMag
     {
         const string U = "Nowak", G = "1234567890-1-2-3";
-        static ws_emagwyrobow S() { return new ws_emagwyrobow(); }
+        // serwis po zalogowaniu użytkownika tokenem G, jak telefon
+        static ws_emagwyrobow S() { var s = new ws_emagwyrobow(); s.SYS_CzyLogowanieOk(U, G, "2", "K2", "nowe"); return s; }
 
         [Fact]
         public void E6_kursy_magazynu()
@@ -51,6 +52,7 @@ namespace briralor.Testy
             Assert.EndsWith("/główny/Piekarnia/MW", Dane.Sql("select ddout_numer from dok_mw where ddout_id=" + id)[0]);
             Assert.Equal("wykonano", S().Dodaj_Pozycje_naz_skrot(U, G, "2", "dok_mw", id, "CHLEB", "5", "Piekarnia", "", ""));
             Assert.StartsWith("Błąd", S().Dodaj_Pozycje_naz_skrot(U, G, "2", "dok_mw", id, "NIEMA", "5", "Piekarnia", "", ""));
+            Assert.Equal("Błąd", S().Dodaj_Pozycje_naz_skrot(U, "1234567890-1-2-9", "2", "dok_mw", id, "CHLEB", "5", "Piekarnia", "", ""));
             Assert.Equal("CHLEB ~~ Chleb wiejski~~bo:~~ 5.000~~wyd:~~ 5.000~~przyj:~~ ",
                 S().WydaiaPrzyjeciaMWMPKosze(U, G, "2", "TRASA A", "P", "główny", "", "Piekarnia", "1", ""));
         }
@@ -66,6 +68,7 @@ namespace briralor.Testy
         public void E14_wydruk_dokumentow_mw_trasy()
         {
             string id = S().Dodaj_DOK_trasa(U, G, "2", "dok_mw", "TRASA B", "główny", "", "Piekarnia", "", "3", "1", "");
+            Assert.Equal("Błąd", S().Drukuj(U, "1234567890-1-2-9", "2", "EMAG:KIER:WYDRUK", "główny", "TRASA B", "Piekarnia", "3", "1", ""));
             Assert.Equal("Drukuj-OK:'EMAG:KIER:WYDRUK'", S().Drukuj(U, G, "2", "EMAG:KIER:WYDRUK", "główny", "TRASA B", "Piekarnia", "3", "1", ""));
             Assert.Equal(new[] { "Nowak|2|" + id }, Dane.Sql("select user_name, idwagi, ddout_id from Wydruki_Kolejka"));
             Assert.Equal("Drukuj-BrakWydruku:'INNY'", S().Drukuj(U, G, "2", "INNY", "główny", "TRASA B", "Piekarnia", "3", "1", ""));

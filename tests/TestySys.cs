@@ -30,6 +30,8 @@ namespace briralor.Testy
             Assert.Equal(new[] { G }, Dane.Sql("select ActEWydawka_z from UZYTKOWNICY where nazwisko_uzytkownika='Kowalski'"));
             Assert.Equal("!pusta!", s.SYS_Wyloguj("Kowalski", G, "1"));
             Assert.StartsWith("Błąd", s.SYS_Wyloguj("Kowalski", G, "1"));
+            // po wylogowaniu token jest pusty: pusty token nie otwiera serwisu
+            Assert.Equal("Błąd", s.Wypisz_rodzaje_dokumentow("Kowalski", "", "1", ""));
             Assert.StartsWith("Błąd: złe hasło", s.SYS_CzyLogowanieOk("Kowalski", G, "1", "K1", "zle"));
             Assert.StartsWith("Błąd: brak użytkownika", s.SYS_CzyLogowanieOk("O'Brien", G, "1", "K1", "x"));
             Assert.StartsWith("Błąd: brak dostępu na stanowisku", s.SYS_CzyLogowanieOk("Nowak", G, "1", "K1", "nowe"));
@@ -51,8 +53,15 @@ namespace briralor.Testy
         {
             Assert.Equal("eMag", new ws_emagwyrobow().SYS_rodzaj_z_ID_urzadzenia("", "", "2"));
             Assert.Equal("!pusta!", new ws_wydawka().SYS_rodzaj_z_ID_urzadzenia("", "", "99"));
-            Assert.Equal("WYDANIANIE ODBIORCY/ASORTYMENT#WYDANIANIE ASORTYMENT/ODBIORCY", new ws_wydawka().Wypisz_rodzaje_dokumentow("", G, "1", ""));
-            Assert.Equal("WYDANIA/ZWROTY PRODUKTÓW#WYDANIA/PRZYJĘCIA KOSZY#WYDRUK", new ws_emagwyrobow().Wypisz_rodzaje_dokumentow("", G, "2", ""));
+            var w = new ws_wydawka();
+            var m = new ws_emagwyrobow();
+            Assert.Equal("ok", w.SYS_CzyLogowanieOk("Kowalski", G, "1", "", "tajne"));
+            Assert.Equal("ok", m.SYS_CzyLogowanieOk("Nowak", G, "2", "K2", "nowe"));
+            Assert.Equal("WYDANIANIE ODBIORCY/ASORTYMENT#WYDANIANIE ASORTYMENT/ODBIORCY", w.Wypisz_rodzaje_dokumentow("Kowalski", G, "1", ""));
+            Assert.Equal("WYDANIA/ZWROTY PRODUKTÓW#WYDANIA/PRZYJĘCIA KOSZY#WYDRUK", m.Wypisz_rodzaje_dokumentow("Nowak", G, "2", ""));
+            // token inny niż zapisany przy logowaniu, token modułu ewydawki w serwisie magazynu
+            Assert.Equal("Błąd", w.Wypisz_rodzaje_dokumentow("Kowalski", "1234567890-1-2-9", "1", ""));
+            Assert.Equal("Błąd", m.Wypisz_rodzaje_dokumentow("Kowalski", G, "2", ""));
         }
 
         [Fact]
@@ -77,7 +86,9 @@ namespace briralor.Testy
             string poczta = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "poczta");
             Directory.CreateDirectory(poczta);
             var przed = Directory.GetFiles(poczta);
-            Assert.Equal("Błąd", new ws_wydawka().Wypisz_Kursy("Kowalski", G, "1", "x", ""));
+            var s = new ws_wydawka();
+            Assert.Equal("ok", s.SYS_CzyLogowanieOk("Kowalski", G, "1", "", "tajne"));
+            Assert.Equal("Błąd", s.Wypisz_Kursy("Kowalski", G, "1", "x", ""));
             var raporty = Directory.GetFiles(poczta).Except(przed).Select(Odkoduj).ToList();
             Assert.Contains(raporty, r => r.Contains("Subject: Błąd w WSerwis:1234567890:2406:") && r.Contains("BłądWypisz_Kursy:System.FormatException"));
         }

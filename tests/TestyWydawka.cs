@@ -8,7 +8,8 @@ namespace briralor.Testy
     {
         const string U = "Kowalski", G = "1234567890-1-2-3";
         static readonly string W = Dane.Data(Dane.W), W2 = Dane.Data(Dane.W2);
-        static ws_wydawka S() { return new ws_wydawka(); }
+        // serwis po zalogowaniu użytkownika tokenem G, jak telefon
+        static ws_wydawka S() { var s = new ws_wydawka(); s.SYS_CzyLogowanieOk(U, G, "1", "", "tajne"); return s; }
 
         [Fact]
         public void W6_dni_z_zamowieniami_w_30_dniach()
@@ -62,6 +63,7 @@ namespace briralor.Testy
         public void W11_zamowione_i_wydane_produktu_u_kontrahentow()
         {
             Assert.Equal("SKLEP1#K1#10.000#10.000#dd#0#!@$!SKLEP2#K2#4.000#4.000#rw#0#!@$!", S().Wypisz_Produkty_szczegoly(U, G, "1", "1", "", "CHLEB", "całość", W));
+            Assert.Equal("Błąd", S().Wypisz_Produkty_szczegoly(U, "1234567890-1-2-9", "1", "1", "", "CHLEB", "całość", W));
         }
 
         [Fact]
@@ -69,6 +71,7 @@ namespace briralor.Testy
         {
             Assert.Equal("CHLEB#Chleb wiejski#10.000#10.000#5900000000011#0#!@$!BULKA#Bułka kajzerka#5.000#5.000#!!!!!!#0.500#!@$!",
                 S().Wypisz_Zam_Kontrahenci_szczegoly(U, G, "1", "1", "TRASA A", "SKLEP1", "całość", W, ""));
+            Assert.Equal("Błąd", S().Wypisz_Zam_Kontrahenci_szczegoly(U, "1234567890-1-2-9", "1", "1", "TRASA A", "SKLEP1", "całość", W, ""));
         }
 
         [Fact]

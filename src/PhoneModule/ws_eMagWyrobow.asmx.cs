@@ -33,6 +33,10 @@ namespace briralor
         [WebMethod]
         public string Drukuj(string user, string g, string idurzadzenia, string wydruk, string Magazyn, string trasa, string GrupaProd, string kurs, string mwp_id,string konh_naz_skrot)
         {
+            if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Drukuj"))
+            {
+                return "Błąd";
+            }
 
             pb1.dologuBłądIU(user, g, idurzadzenia, "Drukuj:wydruk" + wydruk);
 
@@ -335,6 +339,11 @@ namespace briralor
         [WebMethod]
         public string Dodaj_Pozycje_naz_skrot(string user, string g, string idurzadzenia, string Tablica, string ZwrotId, string naz_skrot, string Ilosc, string GrupaProd,string konh_naz_skrot, string konh_naz_skrot_pozycji)
         {
+            if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Dodaj_Pozycje_naz_skrot"))
+            {
+                return "Błąd";
+            }
+
             DateTime dmwp;
             DateTime dt = DateTime.Today; dmwp = dt.Date;
             dt = DateTime.Now; if (dt.Hour >= hourgraniczna) { dt = DateTime.Today; dt = dt.Date; dmwp = dt.AddDays(1); }

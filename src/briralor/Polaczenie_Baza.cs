@@ -308,7 +308,8 @@ namespace briralor
         {
             try
             {
-                return true;
+                //token g: postać nip-x-x-x i ten sam, który zapisało logowanie do modułu (kolumna <moduł>_z użytkownika)
+                return IsTokenOkIUbt(user, g, idurzadzenia, procedura) && Czy_sie_zgadza(user, g, idurzadzenia, moduł.Equals("eMagWyrobow") ? "ActEMpMw" : "ActEWydawka").Equals("ok");
             }
             catch (Exception)
             {

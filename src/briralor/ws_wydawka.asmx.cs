@@ -187,6 +187,7 @@ namespace briralor
 
             try
             {
+                if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_Produkty_szczegoly")) { return "Błąd"; }
                 DateTime dzien = DateTime.ParseExact(dzienYYYYMMDD, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
 
                 string fil1 = "";
@@ -402,6 +403,7 @@ namespace briralor
         {
             try
             {
+                if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_Zam_Kontrahenci_szczegoly")) { return "Błąd"; }
                 pb1.dologuIU(user, g, idurzadzenia, "Wypisz_Kontrahenci_szczegoly" + dzienYYYYMMDD);
                 pb1.dologuIU(user, g, idurzadzenia, "Wypisz_Kontrahenci_szczegoly" + konh_skrot);
                 pb1.dologuIU(user, g, idurzadzenia, "Wypisz_Kontrahenci_szczegoly" + zamid);
