@@ -41,6 +41,11 @@ namespace briralor.Testy
                     Dane.Sql("select konh_id, substring(ddout_numer, 3, 30) from " + tablica + " where ddout_id=" + id));
             }
             Assert.StartsWith("2/", Dane.Sql("select ddout_numer from dok_pz where ddout_id=" + S().Dodaj_DOK(U, G, "2", "DOK_PZ", "", "główny", "", "", "", "", "", ""))[0]);
+            // urządzenia naraz: każde dostaje id swojego dokumentu, numery się nie powtarzają
+            var ids = Enumerable.Range(0, 16).AsParallel().WithDegreeOfParallelism(16)
+                .Select(i => S().Dodaj_DOK(U, G, "2", "DOK_ZAK", "Sklep Pierwszy", "główny", "", "", "", "", "", "")).ToList();
+            Assert.Equal(16, ids.Distinct().Count());
+            Assert.Equal(16, Dane.Sql("select distinct num_ndok from dok_zak").Count);
         }
 
         [Fact]

@@ -59,7 +59,7 @@ namespace briralor
                     odb_where += " and id_sklepu=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '" + zmr.ReplaceAmrykany(sub_odb_skrot) + "'),0)";
                     odb_where += " and ID_GRPROD =isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='" + zmr.ReplaceAmrykany(GrupaProd) + "'),0)";
                     odb_where += " and zmiany_nr='" + zmr.ReplaceAmrykany(kurs) + "'";
-                    odb_where += " and mwp_id=" + zmr.ReplaceAmrykany(mwp_id);
+                    odb_where += " and mwp_id=@mwp_id";
 
                     if (!konh_naz_skrot.Equals(""))
                     {
@@ -72,7 +72,7 @@ namespace briralor
                     {
                         string sql_s = "select ddout_id from dok_mw where 1=1 " + odb_where + "";
                         string[] kol_s = { "ddout_id" };
-                        id_w_dokumencie = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, sql_s, kol_s);
+                        id_w_dokumencie = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, sql_s, kol_s, new SqlParameter("@mwp_id", mwp_id));
 
                     }
                     catch(Exception exd)
@@ -102,13 +102,13 @@ namespace briralor
 	                                             '" + zmr.ReplaceAmrykany(user) + @"'
 	                                            ,''
 	                                            ,''
-	                                            ," + zmr.ReplaceAmrykany(idurzadzenia) + @"
+	                                            ,@idurzadzenia
 	                                            ,'" + zmr.ReplaceAmrykany(wydruk) + @"'
 	                                            ," + idl[i].ToString() + @"
                                             )
                                             ";
 
-                            wynikw = this.pb1.WykonajIIN(user, g,idurzadzenia, sql);
+                            wynikw = this.pb1.WykonajIIN(user, g,idurzadzenia, sql, new SqlParameter("@idurzadzenia", idurzadzenia));
                             if(!wynikw.Equals("wykonano"))
                             {
                                 return "Błąd:" + wynikw;
@@ -209,10 +209,10 @@ namespace briralor
                                         ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZWA like '{0}'),0)
                                         ,'{5}'
                                         ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
-                                        ,CONVERT(varchar(30),(isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
-                                        ,isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
+                                        ,CONVERT(varchar(30),(isnull((select max(num_ndok) from [{3}] with (updlock, holdlock) where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
+                                        ,isnull((select max(num_ndok) from [{3}] with (updlock, holdlock) where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
                                         ,'{8}'
-                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(odb_skrot), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), user);
+                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceNawias(Tablica), zmr.ReplaceAmrykany(odb_skrot), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), user);
 
                 }
                 else if (Tablica.ToUpper() == "DOK_MMZ")
@@ -226,11 +226,11 @@ namespace briralor
                                         ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZWA like '{0}'),0)
                                         ,'{5}'
                                         ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
-                                        ,CONVERT(varchar(30),(isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
-                                        ,isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
+                                        ,CONVERT(varchar(30),(isnull((select max(num_ndok) from [{3}] with (updlock, holdlock) where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
+                                        ,isnull((select max(num_ndok) from [{3}] with (updlock, holdlock) where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
                                         ,isnull((select top 1 mag_id from s_magazyny where nazwa='{6}'),0)
                                         ,'{8}'
-                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(odb_skrot), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), user);
+                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceNawias(Tablica), zmr.ReplaceAmrykany(odb_skrot), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), user);
 
                 }
                 else if (Tablica.ToUpper() == "DOK_PRS")
@@ -250,12 +250,12 @@ namespace briralor
                                         ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZWA like '{0}'),0)
                                         ,'{5}'
                                         ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
-                                        ,CONVERT(varchar(30),(isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
-                                        ,isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1,isnull((select top 1 mag_id from s_magazyny where nazwa='{6}'),0)
+                                        ,CONVERT(varchar(30),(isnull((select max(num_ndok) from [{3}] with (updlock, holdlock) where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
+                                        ,isnull((select max(num_ndok) from [{3}] with (updlock, holdlock) where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1,isnull((select top 1 mag_id from s_magazyny where nazwa='{6}'),0)
                                         ,ISNULL((select top 1 l.id_lini from s_linieprodukcyjne as l where l.nazwa='{8}'),0)
-                                        ,{9}
-                                        ,'{10}'
-                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(odb_skrot), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(LiniaNazwa), zmr.ReplaceAmrykany(id_dok_zalezny), user);
+                                        ,@id_dok_zalezny
+                                        ,'{9}'
+                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceNawias(Tablica), zmr.ReplaceAmrykany(odb_skrot), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(LiniaNazwa), user);
 
                 }
                 else if (Tablica.ToUpper() == "DOK_PZS")
@@ -275,12 +275,12 @@ namespace briralor
                                         ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZWA like '{0}'),0)
                                         ,'{5}'
                                         ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
-                                        ,CONVERT(varchar(30),(isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
-                                        ,isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1,isnull((select top 1 mag_id from s_magazyny where nazwa='{6}'),0)
+                                        ,CONVERT(varchar(30),(isnull((select max(num_ndok) from [{3}] with (updlock, holdlock) where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
+                                        ,isnull((select max(num_ndok) from [{3}] with (updlock, holdlock) where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1,isnull((select top 1 mag_id from s_magazyny where nazwa='{6}'),0)
                                         ,ISNULL((select top 1 l.id_lini from s_linieprodukcyjne as l where l.nazwa='{8}'),0)
-                                        ,{9}
-                                        ,'{10}'
-                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(odb_skrot), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(LiniaNazwa), zmr.ReplaceAmrykany(id_dok_zalezny), user);
+                                        ,@id_dok_zalezny
+                                        ,'{9}'
+                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceNawias(Tablica), zmr.ReplaceAmrykany(odb_skrot), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(LiniaNazwa), user);
 
                 }
                 else
@@ -294,23 +294,21 @@ namespace briralor
                                         ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZWA like '{0}'),0)
                                         ,'{5}'
                                         ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
-                                        ,CONVERT(varchar(30),(isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
-                                        ,isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
+                                        ,CONVERT(varchar(30),(isnull((select max(num_ndok) from [{3}] with (updlock, holdlock) where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
+                                        ,isnull((select max(num_ndok) from [{3}] with (updlock, holdlock) where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
                                         ,'{8}'
-                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(odb_skrot), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), user);
+                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceNawias(Tablica), zmr.ReplaceAmrykany(odb_skrot), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), user);
 
                 }
 
                 pb1.dologuIU(user, g, idurzadzenia, "2");
 
-                string wynik = this.pb1.WykonajIIN_pusta(user, g, idurzadzenia, sqlmain);
+                //DDOUT_ID dodanego dokumentu z tej samej paczki co insert (ostatni w tabeli może być dokumentem innego urządzenia)
+                string wynik = this.pb1.Sql_Update(user, g, idurzadzenia, sqlmain + "; select SCOPE_IDENTITY() as DDOUT_ID", "DDOUT_ID", new SqlParameter("@id_dok_zalezny", id_dok_zalezny));
 
-                if(wynik.Equals("wykonano"))
+                if(zmr.varlong(wynik) > 0)
                 {
-                    string sql_do = String.Format("SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", Tablica);
-                    string[] kol_2 = { "DDOUT_ID" };
-
-                    string[] pole_dostepnosci_do = this.pb1.SQL_Select(user, g,idurzadzenia, sql_do, kol_2);
+                    string[] pole_dostepnosci_do = { wynik };
                     try
                     {
 
@@ -380,11 +378,11 @@ namespace briralor
                 dt = DateTime.Now; if (dt.Hour >= hourgraniczna) { dt = DateTime.Today; dt = dt.Date; dmwp = dt.AddDays(1); }
 
                 kier = "Select t.[nazwa_trasy] from S_trasyzam as t WHERE t.ID_KierTr<0 and t.active=-1 ";
-                kier = kier + " and  isnull((select sum(dzz.ilosc"+kurs+")";
+                kier = kier + " and  isnull((select sum(dzz.ilosc"+zmr.varlong(kurs)+")";
                 kier += " from [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id = dzz.zam_id";
                 kier += " left join [dok_zam_kierowcy] as dzk on dz.zam_id = dzk.zam_id";
-                kier = kier + " where dzk.kier_id"+kurs+"= t.ID_KierTr";
-                kier = kier + " and dzz.ilosc" + kurs + ">0";
+                kier = kier + " where dzk.kier_id"+zmr.varlong(kurs)+"= t.ID_KierTr";
+                kier = kier + " and dzz.ilosc" + zmr.varlong(kurs) + ">0";
                 kier = kier + " and " + zmr.Dat(user, g, idurzadzenia, dmwp.Date, "Dz.DATA", dmwp.Date);
                 kier += " ),0)>0";
 
@@ -423,13 +421,13 @@ namespace briralor
                     +' ~~ ' + 
                     isnull((
                 select top 1 ddout_numer from dok_mp as mp where mp.konh_id=dz.konh_id and year(mp.ddout_data_wyst)=year(dz.data) and month(mp.ddout_data_wyst)=month(dz.data) and day(mp.ddout_data_wyst)=day(dz.data)
-                    and mp.zmiany_nr=" + kurs + @"
+                    and mp.zmiany_nr=" + zmr.varlong(kurs) + @"
                 ),'') as  kkkkk,t.konh_naz_skrot ";
 
                 kier += " from [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id = dzz.zam_id inner join kontrahenci as  t on dz.konh_id=t.konh_id";
                 kier += " left join [dok_zam_kierowcy] as dzk on dz.zam_id = dzk.zam_id";
-                kier = kier + " where dzz.ilosc"+kurs+">0";
-                kier = kier + " and (Select top 1 1 from S_trasyzam as t WHERE t.ID_KierTr<0 and t.ID_KierTr=dzk.kier_id" + kurs + " and t.[nazwa_trasy]='" + zmr.ReplaceAmrykany(trasa) + "')=1";
+                kier = kier + " where dzz.ilosc"+zmr.varlong(kurs)+">0";
+                kier = kier + " and (Select top 1 1 from S_trasyzam as t WHERE t.ID_KierTr<0 and t.ID_KierTr=dzk.kier_id" + zmr.varlong(kurs) + " and t.[nazwa_trasy]='" + zmr.ReplaceAmrykany(trasa) + "')=1";
                 kier = kier + " and " + zmr.Dat(user, g, idurzadzenia, dmwp.Date, "Dz.DATA", dmwp.Date);
                 kier += " order by t.konh_naz_skrot";
 
@@ -723,7 +721,7 @@ namespace briralor
 
                 if (!trasa.Equals(""))
                 {
-                    string trasa_skrot = string.Format(" select top 1 [kier_id{2}] as kier FROM [trasy_dni]  where id_trasy=isnull((Select top 1 ID_KierTr from [s_trasyzam] WHERE nazwa_trasy = '{0}'),0) and  ID_GRPROD=isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{1}'),0) ", zmr.ReplaceAmrykany(trasa), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(kurs));
+                    string trasa_skrot = string.Format(" select top 1 [kier_id{2}] as kier FROM [trasy_dni]  where id_trasy=isnull((Select top 1 ID_KierTr from [s_trasyzam] WHERE nazwa_trasy = '{0}'),0) and  ID_GRPROD=isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{1}'),0) ", zmr.ReplaceAmrykany(trasa), zmr.ReplaceAmrykany(GrupaProd), zmr.varlong(kurs));
 
                     trasa_skrot += @"order by data desc";
 
@@ -748,7 +746,7 @@ namespace briralor
                         if (min_skrot.Equals("0"))
                         {
 
-                            string trasa_skrot_b = string.Format(" select top 1 [kier_id{2}] as kier FROM [trasy_dni]  where id_trasy=isnull((Select top 1 ID_KierTr from [s_trasyzam] WHERE nazwa_trasy = '{0}'),0) and  ID_GRPROD=0 order by data desc", zmr.ReplaceAmrykany(trasa), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(kurs));
+                            string trasa_skrot_b = string.Format(" select top 1 [kier_id{2}] as kier FROM [trasy_dni]  where id_trasy=isnull((Select top 1 ID_KierTr from [s_trasyzam] WHERE nazwa_trasy = '{0}'),0) and  ID_GRPROD=0 order by data desc", zmr.ReplaceAmrykany(trasa), zmr.ReplaceAmrykany(GrupaProd), zmr.varlong(kurs));
 
                             string[] kol2b = { "kier" };
                             string[] trasa_skrot_danyb = pb1.SQL_Select(user, g, idurzadzenia, trasa_skrot_b, kol2b);
@@ -787,11 +785,11 @@ namespace briralor
                 }
 
 
-                 odb_skrot = "SELECT top 1 DDOUT_ID FROM {3} where id_trasy=isnull((select top 1 ID_KierTr from [S_trasyzam] as kie where [NAZWA_TRASY]='{0}'),0) and year(ddout_data_wyst)=year(getdate()) and month(ddout_data_wyst)=month(getdate())  and day(ddout_data_wyst)=day(getdate())" +
+                 odb_skrot = "SELECT top 1 DDOUT_ID FROM [{3}] where id_trasy=isnull((select top 1 ID_KierTr from [S_trasyzam] as kie where [NAZWA_TRASY]='{0}'),0) and year(ddout_data_wyst)=year(getdate()) and month(ddout_data_wyst)=month(getdate())  and day(ddout_data_wyst)=day(getdate())" +
                         " and MAGAZYN_ID=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)" +
                         " and id_sklepu=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{10}'),0)" +
                         " and ID_GRPROD =isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{6}'),0)" +
-                        " and mwp_id={11}" +
+                        " and mwp_id=@mwp_id" +
                         " and  zmiany_nr='{9}'" +
                         "";
 
@@ -800,7 +798,7 @@ namespace briralor
                         , zmr.ReplaceAmrykany(trasa)
                         , System.DateTime.Now.Month.ToString()
                         , System.DateTime.Now.Year.ToString()
-                        , zmr.ReplaceAmrykany(Tablica)
+                        , zmr.ReplaceNawias(Tablica)
                         , zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn))
                         , zmr.ReplaceAmrykany(Status)
                         , zmr.ReplaceAmrykany(GrupaProd)
@@ -821,7 +819,7 @@ namespace briralor
                 
 
                 string[] kol1o = { "DDOUT_ID" };
-                string[] pole_dostepnosci_o =pb1.SQL_Select(user, g, idurzadzenia, odb_skrot2, kol1o);
+                string[] pole_dostepnosci_o =pb1.SQL_Select(user, g, idurzadzenia, odb_skrot2, kol1o, new SqlParameter("@mwp_id", mwp_id));
    
                 try
                 {
@@ -855,18 +853,18 @@ namespace briralor
                                     ,'{5}'
                                     ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
                                     ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{6}'),0)
-                                    ,CONVERT(varchar(30),(isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and id_grprod=isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{6}'),0) and  smz_id=isnull((Select top 1 sm_id from [S_RODZAJ_MWP] WHERE S_RODZAJ_MWP.ID_MWP='{11}'),0)),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'+(case when '{6}'='' then '' else '/'+'{6}' end)+isnull((select top 1 '/'+nag_mp from S_SPOSOB_NUMERACJI as sm inner join S_RODZAJ_MWP as rm on sm.sm_id=rm.sm_id and rm.ID_MWP='{11}'),'')
-                                    ,isnull((select max(num_ndok) from {3} as d where year(d.ddout_data_wyst)={2} and d.magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)  and d.id_grprod=isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{6}'),0) and  d.smz_id=isnull((Select top 1 sm_id from [S_RODZAJ_MWP] WHERE S_RODZAJ_MWP.ID_MWP='{11}'),0)),0)+1
+                                    ,CONVERT(varchar(30),(isnull((select max(num_ndok) from [{3}] with (updlock, holdlock) where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and id_grprod=isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{6}'),0) and  smz_id=isnull((Select top 1 sm_id from [S_RODZAJ_MWP] WHERE S_RODZAJ_MWP.ID_MWP='{11}'),0)),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'+(case when '{6}'='' then '' else '/'+'{6}' end)+isnull((select top 1 '/'+nag_mp from S_SPOSOB_NUMERACJI as sm inner join S_RODZAJ_MWP as rm on sm.sm_id=rm.sm_id and rm.ID_MWP='{11}'),'')
+                                    ,isnull((select max(num_ndok) from [{3}] as d with (updlock, holdlock) where year(d.ddout_data_wyst)={2} and d.magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)  and d.id_grprod=isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{6}'),0) and  d.smz_id=isnull((Select top 1 sm_id from [S_RODZAJ_MWP] WHERE S_RODZAJ_MWP.ID_MWP='{11}'),0)),0)+1
                                     ,'{8}'
                                     ,'{9}'
                                     ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{10}'),0) 
-                                    ,{11}
+                                    ,@mwp_id
                                     ,isnull((Select top 1 sm_id from [S_RODZAJ_MWP] WHERE S_RODZAJ_MWP.ID_MWP='{11}'),0) 
                                     )"
                     , zmr.ReplaceAmrykany(trasa)
                     , System.DateTime.Now.Month.ToString()
                     , System.DateTime.Now.Year.ToString()
-                    , zmr.ReplaceAmrykany(Tablica)
+                    , zmr.ReplaceNawias(Tablica)
                     , zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn))
                     , zmr.ReplaceAmrykany(Status)
                     , zmr.ReplaceAmrykany(GrupaProd)
@@ -880,14 +878,12 @@ namespace briralor
 
 
 
-                string wynik = this.pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql_mainq);
+                //DDOUT_ID dodanego dokumentu z tej samej paczki co insert (ostatni w tabeli może być dokumentem innego urządzenia)
+                string wynik = this.pb1.Sql_Update(user, g, idurzadzenia, sql_mainq + "; select SCOPE_IDENTITY() as DDOUT_ID", "DDOUT_ID", new SqlParameter("@mwp_id", mwp_id));
 
-                if (wynik.Equals("wykonano"))
+                if (zmr.varlong(wynik) > 0)
                 {
-                    string sql_do = String.Format("SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", Tablica);
-                    string[] kol_2 = { "DDOUT_ID" };
-
-                    string[] pole_dostepnosci_do = this.pb1.SQL_Select(user, g, idurzadzenia, sql_do, kol_2);
+                    string[] pole_dostepnosci_do = { wynik };
                     try
                     {
 

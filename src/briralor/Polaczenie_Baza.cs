@@ -468,7 +468,7 @@ namespace briralor
         /// <param name="idurzadzenia">id urządzenia</param>
         /// <param name="komenda">Komenda SQL:np("Select * from waluty")</param>
         /// <returns>Zwraca wartości kolumn oddzielone znakiem #</returns>
-        public string SQL_Select_ciag_PZ(string user, string g, string idurzadzenia, string komenda, string[] nazwa_kolumny)
+        public string SQL_Select_ciag_PZ(string user, string g, string idurzadzenia, string komenda, string[] nazwa_kolumny, params SqlParameter[] parametry)
         {
             string odp = "";
             //pobranie nazwy procedury dla dologuIU
@@ -486,6 +486,7 @@ namespace briralor
                 polonczenie.Open();
                 dologuIU(user, g, idurzadzenia, "SQL_Select_ciag_PZ:" + komenda, procedura);
                 SqlCommand myCommand = new SqlCommand(komenda, polonczenie);
+                myCommand.Parameters.AddRange(parametry);
                 SqlDataReader reader;
                 reader = myCommand.ExecuteReader();
               
@@ -625,7 +626,7 @@ namespace briralor
     /// <param name="komenda">Komenda SQL:np("Select * from waluty")</param>
     /// <param name="nazwa_kolumny">Nazwa kolumny która będzie zwracana np:("nazwa_waluty","kurs_sprzedazy")</param>
     /// <returns>Zwraca wartości kolumn ze wszystkich wierszy kolejno w tablicy</returns>
-    public string[] SQL_Select(string user, string g, string idurzadzenia, string komenda, string[] nazwa_kolumny)
+    public string[] SQL_Select(string user, string g, string idurzadzenia, string komenda, string[] nazwa_kolumny, params SqlParameter[] parametry)
         {
             
             string[] str;
@@ -645,6 +646,7 @@ namespace briralor
                 List<string> wiersze = new List<string>();
                 dologuIU(user, g, idurzadzenia, "SQL_Select:" + komenda, procedura);
                 SqlCommand myCommand = new SqlCommand(komenda, polonczenie);
+                myCommand.Parameters.AddRange(parametry);
                 SqlDataReader reader;
                 reader = myCommand.ExecuteReader();
                 try
@@ -897,7 +899,7 @@ namespace briralor
     /// <param name="komenda">Komenda SQL:np("UPDATE PARAGON SET NUMERYK_PARAGONU=NUMERYK_PARAGONU + 1")</param>
     /// <param name="nazwa_kolumny">Nazwa kolumny która będzie zwracana może być tylko jedna np:("numerzestawu")</param>
     /// <returns>Zwraca wartość kolumny z ostatniego wiersza, "Brak" lub opis błędu</returns>
-    public string Sql_Update(string user, string g, string idurzadzenia, string komenda, string nazwa_kolumny)
+    public string Sql_Update(string user, string g, string idurzadzenia, string komenda, string nazwa_kolumny, params SqlParameter[] parametry)
     {
         //pobranie nazwy procedury dla dologuIU
         string procedura = "";
@@ -916,6 +918,7 @@ namespace briralor
             
             polonczenie.Open();
             SqlCommand myCommand = new SqlCommand(komenda, polonczenie);
+            myCommand.Parameters.AddRange(parametry);
             SqlDataReader reader;
            
             reader = myCommand.ExecuteReader();
@@ -1198,7 +1201,7 @@ namespace briralor
         }
         return odp;
     }
-        public string WykonajIIN(string user, string g, string idurzadzenia, string komenda)
+        public string WykonajIIN(string user, string g, string idurzadzenia, string komenda, params SqlParameter[] parametry)
         {
             string odp = "Brak";
             //pobranie nazwy procedury dla dologuIU
@@ -1217,6 +1220,7 @@ namespace briralor
                
                 polonczenie.Open();
                 SqlCommand myCommand = new SqlCommand(komenda, polonczenie);
+                myCommand.Parameters.AddRange(parametry);
              
 
                 if (myCommand.ExecuteNonQuery() > 0) { odp = "wykonano"; }

@@ -23,6 +23,12 @@ namespace briralor
             return (wartosc ?? "").Replace("'", "''");
         }
 
+        //nazwa (tabeli) bezpieczna wewnątrz [...] w T-SQL
+        public string ReplaceNawias(string wartosc)
+        {
+            return (wartosc ?? "").Replace("]", "]]");
+        }
+
         //warunek: kolumna daty pole wypada w dniach od od do doDnia (oba włącznie)
         public string Dat(string user, string g, string idurzadzenia, DateTime od, string pole, DateTime doDnia)
         {

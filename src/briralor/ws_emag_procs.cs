@@ -20,7 +20,7 @@ namespace briralor
                 string tras = "isnull((select top 1 ID_KierTr from [S_trasyzam] as kie where [NAZWA_TRASY]='" + zmr.ReplaceAmrykany(trasa) + "'),0)";
 
                 string szukaj = string.Format("SELECT top 1 DDOUT_ID FROM [{0}] where konh_id={1} and magazyn_id={2} and id_trasy={3} and zmiany_nr={4} and zam_id={5} and {6} order by DDOUT_ID desc"
-                    , zmr.ReplaceAmrykany(Tablica), konh, mag, tras, zmr.varlong(kurs), zmr.varlong(zamid)
+                    , zmr.ReplaceNawias(Tablica), konh, mag, tras, zmr.varlong(kurs), zmr.varlong(zamid)
                     , zmr.Dat(user, g, idurzadzenia, dzien.Date, "ddout_data_wyst", dzien.Date));
                 string[] kol = { "DDOUT_ID" };
                 string id = pb1.SQL_Select(user, g, idurzadzenia, szukaj, kol)[0];
@@ -29,10 +29,10 @@ namespace briralor
                     return id;
                 }
 
-                string numer = string.Format("(isnull((select max(num_ndok) from [{0}] where year(ddout_data_wyst)={1} and magazyn_id={2}),0)+1)", zmr.ReplaceAmrykany(Tablica), dzien.Year, mag);
+                string numer = string.Format("(isnull((select max(num_ndok) from [{0}] with (updlock, holdlock) where year(ddout_data_wyst)={1} and magazyn_id={2}),0)+1)", zmr.ReplaceNawias(Tablica), dzien.Year, mag);
                 string sql = string.Format(@"Insert into [{0}](DDOUT_DATA_WYST,KONH_ID,MAGAZYN_ID,id_trasy,zmiany_nr,zam_id,DDOUT_NUMER,num_ndok,FAKOUT_WYST,drukowano)
                                     Values('{1}',{2},{3},{4},{5},{6},CONVERT(varchar(30),{7}) +'/{8}/{9}{10}',{7},'{11}',{12})"
-                    , zmr.ReplaceAmrykany(Tablica), dzien.ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture), konh, mag, tras
+                    , zmr.ReplaceNawias(Tablica), dzien.ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture), konh, mag, tras
                     , zmr.varlong(kurs), zmr.varlong(zamid), numer, dzien.Month, dzien.Year, zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn))
                     , zmr.ReplaceAmrykany(user), drukowano ? 1 : 0);
                 string wynik = pb1.WykonajIIN(user, g, idurzadzenia, sql);
@@ -70,7 +70,7 @@ namespace briralor
                                 Select top 1 {1},prod_id,convert(decimal(19,3),'{2}'),convert(decimal(19,3),'{3}')
                                     ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{4}'),0),getdate(),getdate()
                                 from Produkty where {5} and (select top 1 1 from [{0}] where ddout_id={1})=1"
-                , zmr.ReplaceAmrykany(Tablica), zmr.varlong(ZwrotId), zmr.ReplaceAmrykany(Ilosc), zmr.ReplaceAmrykany(IloscSzt)
+                , zmr.ReplaceNawias(Tablica), zmr.varlong(ZwrotId), zmr.ReplaceAmrykany(Ilosc), zmr.ReplaceAmrykany(IloscSzt)
                 , zmr.ReplaceAmrykany(konh_naz_skrot_pozycji), warunek_produktu);
             string wynik = pb1.WykonajIIN(user, g, idurzadzenia, sql);
             if (!wynik.Equals("wykonano"))
