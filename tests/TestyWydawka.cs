@@ -63,6 +63,10 @@ namespace briralor.Testy
         public void W11_zamowione_i_wydane_produktu_u_kontrahentow()
         {
             Assert.Equal("SKLEP1#K1#10.000#10.000#dd#0#!@$!SKLEP2#K2#4.000#4.000#rw#0#!@$!", S().Wypisz_Produkty_szczegoly(U, G, "1", "1", "", "CHLEB", "całość", W));
+            using (Dane.Ustaw("Pokażopcjęaktywnywydawkiandroidprzyasortymencie", "1"))
+            {
+                Assert.Equal("SKLEP1#K1#10.000#10.000#dd#0#!@$!SKLEP2#K2#4.000#4.000#rw#0#!@$!", S().Wypisz_Produkty_szczegoly(U, G, "1", "1", "", "CHLEB", "całość", W));
+            }
             Assert.Equal("Błąd", S().Wypisz_Produkty_szczegoly(U, "1234567890-1-2-9", "1", "1", "", "CHLEB", "całość", W));
         }
 

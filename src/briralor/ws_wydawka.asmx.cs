@@ -296,6 +296,7 @@ namespace briralor
                                 (case when tryb=0 then 'fak' else (case when tryb=1 then 'dd' else (case when tryb=2 then 'par' else (case when tryb=3 then 'rw' else (case when tryb=4 then 'fwe' else (case when tryb=5 then 'dar' else '???' end) end) end) end) end) end) 
                                   from  [dok_zam] as dz 
                                   left join [dok_zam_kierowcy] as dzk on dz.zam_id=dzk.zam_id  
+                                  inner join [dok_zam_zawart] as dzz on dz.zam_id=dzz.zam_id inner join Produkty as P on dzz.prod_id=p.prod_id
                                   where dz.konh_id=k.konh_id
                             {3}
                             {5}
