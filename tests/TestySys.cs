@@ -74,6 +74,8 @@ namespace briralor.Testy
             Assert.Equal("!pusta!", pb.SQL_Select_ciag_PZ_pusta("", "", "", "select nazwa from s_wagi where IDwagi=0", kol));
             Assert.Equal("!pusta!", pb.SQL_SelectStr_pusta("", "", "", "select nazwa from s_wagi where IDwagi=0", kol, "#", "!@$!"));
             Assert.Equal(new[] { "!pusta!" }, pb.SQL_Selectpusta("", "", "", "select nazwa from s_wagi where IDwagi=0", kol));
+            // pusta pierwsza wartość też ma po sobie #
+            Assert.Equal("#eWydawka", pb.SQL_Select_ciag_PZ("", "", "", "select RodzajAso, nazwa from s_wagi where IDwagi=1", new[] { "RodzajAso", "nazwa" }));
             Assert.Equal(new[] { "Błąd" }, pb.SQL_Select("", "", "", "select nazwa from brak_tabeli", kol));
             Assert.Equal("Błąd", pb.SQL_SelectStr("", "", "", "select nazwa from brak_tabeli", kol, "#", "!@$!"));
             Assert.Equal("Brak", pb.WykonajUPD("", "", "", "update s_wagi set nazwa='x' where IDwagi=0"));
@@ -91,6 +93,15 @@ namespace briralor.Testy
             Assert.Equal("Błąd", s.Wypisz_Kursy("Kowalski", G, "1", "x", ""));
             var raporty = Directory.GetFiles(poczta).Except(przed).Select(Odkoduj).ToList();
             Assert.Contains(raporty, r => r.Contains("Subject: Błąd w WSerwis:1234567890:2406:") && r.Contains("BłądWypisz_Kursy:System.FormatException"));
+            // dologuIU wysyła raport tylko dla wiadomości zaczętej od "Błąd:"; krótka wiadomość nie jest błędem
+            var pb = new Polaczenie_Baza("mainsub", "SQL_Authentication", "testy");
+            przed = Directory.GetFiles(poczta);
+            pb.dologuIU("", "", "", "ok");
+            pb.dologuIU("", "", "", "BŁĄD:x");
+            raporty = Directory.GetFiles(poczta).Except(przed).Select(Odkoduj).ToList();
+            Assert.Single(raporty);
+            Assert.Contains("Subject: Błąd w WSerwis:1234567890:2406:", raporty[0]);
+            Assert.EndsWith("BŁĄD:x", raporty[0].TrimEnd());
         }
 
         // nagłówki rozwinięte i słowa =?utf-8?Q?...?=, treść base64

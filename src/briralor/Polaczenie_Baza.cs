@@ -177,7 +177,7 @@ namespace briralor
                }
 
                 //raport wiadomości na mala
-                if (s.Substring(1, 5).ToLower() == "błąd:" || s.Substring(1, 5).ToLower()=="blad:")
+                if (s.ToLower().StartsWith("błąd:") || s.ToLower().StartsWith("blad:"))
                 {
                     //wysyłanie do APKI podanej wiadomości
                     Wyślij(user, g, idurzadzenia, s, "Błąd w WSerwis:" + NIP + ":" + WersjaMWS + ":" + WersjaPr);
@@ -471,6 +471,7 @@ namespace briralor
         public string SQL_Select_ciag_PZ(string user, string g, string idurzadzenia, string komenda, string[] nazwa_kolumny, params SqlParameter[] parametry)
         {
             string odp = "";
+            bool pierwsza = true;
             //pobranie nazwy procedury dla dologuIU
             string procedura = "";
             if (!k1.Debug.Equals(""))
@@ -494,8 +495,9 @@ namespace briralor
                 {
                         for (int i = 0; i < nazwa_kolumny.Length; i++)
                         {
-                        if (odp.Equals(""))
+                        if (pierwsza)
                             {
+                            pierwsza = false;
                             if (reader[nazwa_kolumny[i]].ToString() != null)
                             {
                                 odp = reader[nazwa_kolumny[i]].ToString();
