@@ -84,7 +84,7 @@ namespace briralor
 
                 string str1 = e.ToString();
                 dologuIU("", "", "", "BŁĄD:Polaczenie_Baza:" + str1 + ":" + k1.Server + "." + k1.Baza + "." + k1.Login);
-                polonczenie.Close();
+                polonczenie?.Close();
             }
         }
 
@@ -585,7 +585,7 @@ namespace briralor
             }
             catch
             {
-               
+                polonczenie.Close();
 
                 str = new string[nazwa_kolumny.Length];
                 for (int i = 0; i < nazwa_kolumny.Length; i++)
@@ -668,7 +668,7 @@ namespace briralor
                 }
                 catch 
                 {
-                 
+                    polonczenie.Close();
                     
                         str = new string[nazwa_kolumny.Length];
                         for (int i = 0; i < nazwa_kolumny.Length; i++)
@@ -1125,7 +1125,7 @@ namespace briralor
                 polonczenie.Open();
                 SqlCommand myCommand = new SqlCommand(komenda, polonczenie);
                 int ii = myCommand.ExecuteNonQuery();
-                if (ii > 0) { return ii; }
+                if (ii > 0) { polonczenie.Close(); return ii; }
 
                 odp = -2;
             
@@ -1169,7 +1169,7 @@ namespace briralor
                 SqlCommand myCommand = new SqlCommand(komenda, polonczenie);
                
                 int ii = myCommand.ExecuteNonQuery();
-                if (ii > 0) { return ii; }
+                if (ii > 0) { polonczenie.Close(); return ii; }
 
                 odp = -2;
                 dologuIU(user, g, idurzadzenia, "Wykonajdb:odp:" + odp.ToString(), procedura);
