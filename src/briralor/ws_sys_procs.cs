@@ -47,7 +47,7 @@ namespace briralor
         //użytkownicy z dostępem do modułu (dla stanowiska i lokalizacji, gdy podane)
         public string SYS_ListaUserow(string user, string g, string idurzadzenia, string stanowisko, string Lokalizacja, string modul)
         {
-            string sql = "Select nazwisko_uzytkownika from UZYTKOWNICY where " + modul + "<>0";
+            string sql = "Select nazwisko_uzytkownika from UZYTKOWNICY where [" + zmr.ReplaceNawias(modul) + "]<>0";
             if (!(stanowisko ?? "").Equals(""))
             {
                 sql = sql + " and (isnull(stanowisko,'')='' or stanowisko='" + zmr.ReplaceAmrykany(stanowisko) + "')";
@@ -65,7 +65,7 @@ namespace briralor
         {
             try
             {
-                string sql = string.Format("Select top 1 haslo, isnull({1},0) as dostep, isnull(stanowisko,'') as stanowisko from UZYTKOWNICY where nazwisko_uzytkownika='{0}'", zmr.ReplaceAmrykany(user), modul);
+                string sql = string.Format("Select top 1 haslo, isnull([{1}],0) as dostep, isnull(stanowisko,'') as stanowisko from UZYTKOWNICY where nazwisko_uzytkownika='{0}'", zmr.ReplaceAmrykany(user), zmr.ReplaceNawias(modul));
                 string[] dane = pb1.SQL_Select(user, g, "", sql, new string[] { "haslo", "dostep", "stanowisko" });
                 if (dane.Length < 3)
                 {
@@ -87,7 +87,7 @@ namespace briralor
                 {
                     return "Błąd: złe hasło";
                 }
-                string upd = string.Format("update UZYTKOWNICY set {2}_z='{1}' where nazwisko_uzytkownika='{0}'", zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(g), modul);
+                string upd = string.Format("update UZYTKOWNICY set [{2}_z]='{1}' where nazwisko_uzytkownika='{0}'", zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(g), zmr.ReplaceNawias(modul));
                 if (pb1.WykonajUPD(user, g, "", upd).Equals("wykonano"))
                 {
                     return "ok";
@@ -104,7 +104,7 @@ namespace briralor
         //wylogowanie: czyści token g modułu, "" gdy wykonano
         public string SYS_Wyloguj_prv(string user, string g, string idurzadzenia, string modul)
         {
-            string upd = string.Format("update UZYTKOWNICY set {2}_z='' where nazwisko_uzytkownika='{0}' and {2}_z='{1}'", zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(g), modul);
+            string upd = string.Format("update UZYTKOWNICY set [{2}_z]='' where nazwisko_uzytkownika='{0}' and [{2}_z]='{1}'", zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(g), zmr.ReplaceNawias(modul));
             if (pb1.WykonajUPD(user, g, idurzadzenia, upd).Equals("wykonano"))
             {
                 return "";
