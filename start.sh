@@ -16,15 +16,14 @@ przygotuj() {
   if [ ${#brak[@]} -gt 0 ]; then
     apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${brak[@]}" >/dev/null
   fi
-  local klaster port zamek
-  klaster=$(pg_lsclusters -h | head -1 | awk '{print $1, $2}')
-  port=$(pg_lsclusters -h | head -1 | awk '{print $3}')
+  local wersja klaster port zamek
+  read -r wersja klaster port _ < <(pg_lsclusters -h | head -1)
   zamek=/var/run/postgresql/.s.PGSQL.$port.lock
   for _ in $(seq 30); do
     pg_lsclusters -h | grep -q online && break
     # zamek gniazda po PostgreSQL, który już nie działa (jego numer procesu mógł dostać inny program)
     [ -f "$zamek" ] && [ "$(ps -p "$(head -1 "$zamek")" -o comm= 2>/dev/null)" != postgres ] && rm -f "$zamek"
-    pg_ctlcluster $klaster start 2>/dev/null && break
+    pg_ctlcluster "$wersja" "$klaster" start 2>/dev/null && break
     sleep 1
   done
   psql -d postgres -c '' 2>/dev/null || su postgres -c "createuser -s $(whoami)"
