@@ -292,13 +292,13 @@ namespace briralor
             }
             dologuIU(user, g, idurzadzenia, "m:" + moduł+":p:"+procedura+ ":g:" + g + ":w:" + WersjaMWS + ":" + WersjaPr, procedura);
             //podzielenie g i pobranie pierwszej cześci=nip
-            string[] NIPlug = g.Split('-');
-            if(NIPlug.Length < 4)
+            string[] czesci_g = g.Split('-');
+            if(czesci_g.Length < 4)
             {
                 dologuIU(user, g, idurzadzenia, procedura+":g:" + g + ":w:" + WersjaMWS + ":" + WersjaPr + ":bt(1)",procedura);
                 return false;
             }
-            NIPg=NIPlug[0];
+            NIPg=czesci_g[0];
             return true;
       
 
@@ -319,12 +319,12 @@ namespace briralor
             }
         }
        
-        public string Gg_(string user, string g, string idurzadzenia)
+        public string SumaKontrolna(string user, string g, string idurzadzenia)
         {
             try
             {
-                //news stanwi nowe hasło o user
-                int news = 0;
+                //suma stanwi nowe hasło o user
+                int suma = 0;
                 //Funkcja liczy szybka sume kontrolna,bez dekodowania podstawa do określenia nowego hasła
                 user = user.ToUpper();
                 
@@ -332,21 +332,21 @@ namespace briralor
                 {
                     if ("0123456789".Contains(user.Substring(u, 1)))
                     {
-                        news = news + zmr.varlong(user.Substring(u, 1));
+                        suma = suma + zmr.varlong(user.Substring(u, 1));
 
                     }
                     else
                     if ("ABCDEFGHIJKLMNOPQRSTUVWXYZ".Contains(user.Substring(u, 1)))
                     {
                         int tw = user.Substring(u, 1).ToCharArray()[0];
-                        news = news + tw;
+                        suma = suma + tw;
                            
                     }
                 }
                 //wdrożnie nr unurzadzenia
                 if (!idurzadzenia.Equals(""))
                 {
-                    news = news + (zmr.varlong(idurzadzenia) * 4);
+                    suma = suma + (zmr.varlong(idurzadzenia) * 4);
                 }
 
 
@@ -357,11 +357,11 @@ namespace briralor
                 {
                     if ("0123456789".Contains(user.Substring(u, 1)))
                     {
-                        news = news + (zmr.varlong(user.Substring(u, 1)) * 2);
+                        suma = suma + (zmr.varlong(user.Substring(u, 1)) * 2);
 
                     }
                 }
-                return news.ToString();
+                return suma.ToString();
             }
             catch (Exception)
             {
@@ -372,14 +372,14 @@ namespace briralor
 
         public bool IsTokenOkIU(string user, string g, string idurzadzenia)
         {
-            string xd = "";
+            string procedura = "";
             if (!k1.Debug.Equals(""))
-                if (xd.Equals(""))
+                if (procedura.Equals(""))
                 {
                     StackFrame frame = new System.Diagnostics.StackFrame(1, true);
-                    xd = frame.GetMethod().Name;
+                    procedura = frame.GetMethod().Name;
                 }
-            return IsTokenOkIU(user, g, idurzadzenia, xd);
+            return IsTokenOkIU(user, g, idurzadzenia, procedura);
         }
     #region SQL Metody lacznie z baza danych
 
