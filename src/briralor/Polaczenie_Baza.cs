@@ -141,9 +141,8 @@ namespace briralor
    
             }
            //koniecautomatycznego i dopownienia
-            k1.Debug.Equals("");
             //zmienne stałe do pkawlda, czasu i daty
-            var path = string.Format("{0}", AppDomain.CurrentDomain.BaseDirectory + "\\Logi\\");
+            var path = AppDomain.CurrentDomain.BaseDirectory + "\\Logi\\";
 
                 if (k1.Debug.Equals("jeden"))
                 {
@@ -268,7 +267,7 @@ namespace briralor
                 return false;
             }
             //pobranie kasy z s_wagi
-            string q1 = string.Format("Select top 1 'ok' as jest from s_wagi where IDwagi=" + idurzadzenia);
+            string q1 = "Select top 1 'ok' as jest from s_wagi where IDwagi=" + idurzadzenia;
             try
             {
                 string[] wiersze = SQL_SelectSilent(user, g, idurzadzenia, q1, new string[] { "jest" });
@@ -483,7 +482,6 @@ namespace briralor
             try
             {
                 polonczenie.Close();
-                List<string> wiersze = new List<string>();
                 polonczenie.Open();
                 dologuIU(user, g, idurzadzenia, "SQL_Select_ciag_PZ:" + komenda, procedura);
                 SqlCommand myCommand = new SqlCommand(komenda, polonczenie);
@@ -664,7 +662,7 @@ namespace briralor
                     str = wiersze.ToArray();
                     reader.Close();
                     polonczenie.Close();
-                    dologuIU(user, g, idurzadzenia, "SQL_Select:Odp[0]:" + str[0].ToString(), procedura);
+                    dologuIU(user, g, idurzadzenia, "SQL_Select:Odp[0]:" + str[0], procedura);
                 }
                 catch 
                 {
@@ -675,7 +673,7 @@ namespace briralor
                         {
                             str[i] = "";
                         }
-                    dologuIU(user, g, idurzadzenia, "SQL_Select:Odp[0]:(brak)" + str[0].ToString(), procedura);
+                    dologuIU(user, g, idurzadzenia, "SQL_Select:Odp[0]:(brak)" + str[0], procedura);
                 }
                 return str;
             }
@@ -759,13 +757,13 @@ namespace briralor
                         str = new string[1];
                         str[0] = "!pusta!";
                     }
-                    dologuIU(user, g, idurzadzenia, "SQL_Select:Odp[0]:" + str[0].ToString(), procedura);
+                    dologuIU(user, g, idurzadzenia, "SQL_Select:Odp[0]:" + str[0], procedura);
                 }
                 catch
                 {
                     str = new string[1];
                     str[0] = "błąd";
-                    dologuIU(user, g, idurzadzenia, "SQL_Select:Odp[0]:(brak)" + str[0].ToString(), procedura);
+                    dologuIU(user, g, idurzadzenia, "SQL_Select:Odp[0]:(brak)" + str[0], procedura);
                 }
                 return str;
             }
@@ -830,7 +828,6 @@ namespace briralor
             {
                 polonczenie.Close();
                 polonczenie.Open();
-                List<string> wiersze = new List<string>();
                 dologuIU(user, g, idurzadzenia, "SQL_SelectStr:" + komenda, procedura);
                 SqlCommand myCommand = new SqlCommand(komenda, polonczenie);
                 SqlDataReader reader;
@@ -1304,7 +1301,6 @@ namespace briralor
             {
                 //logowanie  userawex zdkQ podaniem procedury
                 dologuIU(user, g, idurzadzenia, "SQL_Select_ciag:" + komenda, procedura);
-                List<string> wiersze = new List<string>();
                 polonczenie.Close();
                 polonczenie.Open();
                 SqlCommand myCommand = new SqlCommand(komenda, polonczenie);
@@ -1360,7 +1356,6 @@ namespace briralor
         {
             //logowanie  userawex zdkQ podaniem procedury
                dologuIU(user, g, idurzadzenia, "SQL_Select_byte:" + komenda, procedura);
-              List<string> wiersze = new List<string>();
 
             polonczenie.Close();
             polonczenie.Open();
@@ -1422,7 +1417,6 @@ namespace briralor
             {
                 //logowanie  userawex zdkQ podaniem procedury
                 dologuIU(user, g, idurzadzenia, "SQL_Select_ciag_Pocket:" + komenda, procedura);
-                List<string> wiersze = new List<string>();
                 polonczenie.Close();
                 polonczenie.Open();
                 SqlCommand myCommand = new SqlCommand(komenda, polonczenie);
