@@ -716,10 +716,10 @@ namespace briralor
                     }
 
                     //filtr grupa 
-                    string filgr67 = SYS_GrupaAso_s_waga(user, g, idurzadzenia);
-                    if (!filgr67.Equals(""))
+                    string filgr1 = SYS_GrupaAso_s_waga(user, g, idurzadzenia);
+                    if (!filgr1.Equals(""))
                     {
-                        sql = sql + " and (select top 1 1 from Produkty as pp where pp.prod_id=DZZ.prod_id and pp.grupa6='" + filgr67 + "')=1";
+                        sql = sql + " and (select top 1 1 from Produkty as pp where pp.prod_id=DZZ.prod_id and pp.grupa6='" + filgr1 + "')=1";
                     }
 
 
@@ -730,18 +730,18 @@ namespace briralor
                     }
 
                     //filtr po grupie 
-                    string fil_idgrprod67 = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "pma176");
-                    string actewydawka_opcja67 = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "pma177");
-                    if (!fil_idgrprod67.Equals(""))
+                    string fil_idgrprod1 = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "pma176");
+                    string actewydawka_opcja = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "pma177");
+                    if (!fil_idgrprod1.Equals(""))
                     {
-                        string idgrprod67_1 = zms.SYS_GrProdID(user, g, idurzadzenia, fil_idgrprod67);
-                        if (actewydawka_opcja67.Equals("1"))
+                        string idgrprod1_1 = zms.SYS_GrProdID(user, g, idurzadzenia, fil_idgrprod1);
+                        if (actewydawka_opcja.Equals("1"))
                         {
-                            sql = sql + " and (select top 1 1 from Produkty as pp where pp.prod_id=dzz.prod_id and (pp.id_grprod=" + idgrprod67_1 + "   or pp.rodzaj='T'))=1";
+                            sql = sql + " and (select top 1 1 from Produkty as pp where pp.prod_id=dzz.prod_id and (pp.id_grprod=" + idgrprod1_1 + "   or pp.rodzaj='T'))=1";
                         }
                         else
                         {
-                            sql = sql + " and (select top 1 1 from Produkty as pp where pp.prod_id=dzz.prod_id and (pp.id_grprod=" + idgrprod67_1 + "    ))=1";
+                            sql = sql + " and (select top 1 1 from Produkty as pp where pp.prod_id=dzz.prod_id and (pp.id_grprod=" + idgrprod1_1 + "    ))=1";
                         }
                     }
 
@@ -765,20 +765,20 @@ namespace briralor
             try
             {
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_Dzien")) { return "Błąd"; }
-                DateTime dzien3 = DateTime.Today.Date;
-                if (DateTime.Now.Hour >= hourgraniczna) { dzien3 = DateTime.Today.Date; dzien3 = dzien3.AddDays(1); }
+                DateTime dzien = DateTime.Today.Date;
+                if (DateTime.Now.Hour >= hourgraniczna) { dzien = DateTime.Today.Date; dzien = dzien.AddDays(1); }
 
                 string sql = "select ";
                 sql = sql + " DISTINCT substring(convert(nvarchar,data,120),1,10) as dzien from [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id = dzz.zam_id";
-                sql = sql + " and " + zmr.Dat(user, g, idurzadzenia, dzien3.Date, "Dz.DATA", dzien3.AddDays(30));
+                sql = sql + " and " + zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.DATA", dzien.AddDays(30));
 
                 if (!tryb.Equals("całość"))
                 {
                     //filtr grupa6
-                    string filgrp1 = SYS_RodzajAso_s_waga(user, g, idurzadzenia);
-                    if (!filgrp1.Equals(""))
+                    string rodzaj1 = SYS_RodzajAso_s_waga(user, g, idurzadzenia);
+                    if (!rodzaj1.Equals(""))
                     {
-                        sql = sql + " and (select top 1 1 from Produkty as pp where pp.prod_id=DZZ.prod_id and pp.rodzaj='" + filgrp1 + "')=1";
+                        sql = sql + " and (select top 1 1 from Produkty as pp where pp.prod_id=DZZ.prod_id and pp.rodzaj='" + rodzaj1 + "')=1";
                     }
 
                     //filtr grupa 
