@@ -38,7 +38,6 @@ namespace briralor
                 DateTime dzien = DateTime.ParseExact(dzienYYYYMMDD, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                 string ZwrotId = zmm.Dodaj_DOK_konh_naz_skrot(user, g, idurzadzenia, tabl
                     , konh_naz_skrot, "główny", "", "", "", "", "", "", "", "", dzien, kurs, trasa, drukowano.Equals("true"), "");
-                zmr.varlong(ZwrotId);
 
                       zmm.wew_Dodaj_Pozycje_naz_skrot(user, g, idurzadzenia, tabl, ZwrotId
                    , prod_naz_skrot, Ilosc, "", "", "", "", "", konh_naz_skrot, dzien, "", IloscSzt, "");
@@ -90,7 +89,6 @@ namespace briralor
 
                 pb1.dologuIU(user, g, idurzadzenia, "zam_Dodaj_Pozycje_naz_skrot:idZwrotId:" + ZwrotId);
 
-                zmr.varlong(ZwrotId);
 
                 zmm.wew_Dodaj_Pozycje_naz_skrot(user, g, idurzadzenia, tabl, ZwrotId
                   , prod_naz_skrot, Ilosc, "", "", "", "", "", konh_naz_skrot, dzien, "", IloscSzt, "");
@@ -146,7 +144,6 @@ namespace briralor
 
                 pb1.dologuIU(user, g, idurzadzenia, "zam_Dodaj_Pozycje_ean(ZwrotId):" + ZwrotId);
 
-                zmr.varlong(ZwrotId);
 
                 string result1 = zmm.Dodaj_Pozycje_ean(user, g, idurzadzenia
                     , tabl, ZwrotId, ean, konh_naz_skrot, dzien, iloscdowyd, zamid, IloscSzt);
@@ -167,9 +164,7 @@ namespace briralor
             try
             {
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_rodzaje_dokumentow")) { return "Błąd"; }
-                string result1 = "";
-                result1 = "WYDANIANIE ODBIORCY/ASORTYMENT";
-                result1 = "WYDANIANIE ODBIORCY/ASORTYMENT#WYDANIANIE ASORTYMENT/ODBIORCY";
+                string result1 = "WYDANIANIE ODBIORCY/ASORTYMENT#WYDANIANIE ASORTYMENT/ODBIORCY";
                 pb1.dologuIU(user, g, idurzadzenia, "Wypisz_rodzaje_dokumentow:" + result1);
                 return result1;
             }
@@ -380,8 +375,8 @@ namespace briralor
                          , " and " + zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.ddout_data_wyst", dzien.Date)
                         , fil1, fil2);
                 }
-                sql = sql + string.Format(@"
-                        order by konh_numer");
+                sql = sql + @"
+                        order by konh_numer";
 
                 string[] opos = { "konh_naz_skrot", "konh_kod", "zam", "wyd", "dok", "wagawydania" };
                 try
@@ -553,7 +548,7 @@ namespace briralor
                     , " and " + zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.DATA", dzien.Date)
                         , " and " + zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.ddout_data_wyst", dzien.Date)
                         , fil1, fil2);
-                sql = sql + string.Format(@")");
+                sql = sql + ")";
 
                 //filtr grupa6
                 string rodzaj1 = SYS_RodzajAso_s_waga(user, g, idurzadzenia);
@@ -651,8 +646,8 @@ namespace briralor
                         , " and " + zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.ddout_data_wyst", dzien.Date)
                         , fil1, fil2);
                 }
-                sql = sql + string.Format(@"
-                        order by prod_numer_id");
+                sql = sql + @"
+                        order by prod_numer_id";
 
                 string[] opos = { "prod_naz_skrot", "prod_nazwa_id", "zam", "wyd", "prod_kod_ean", "wagawydania" };
                 try
@@ -765,8 +760,8 @@ namespace briralor
             try
             {
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_Dzien")) { return "Błąd"; }
-                DateTime dzien = DateTime.Today.Date;
-                if (DateTime.Now.Hour >= hourgraniczna) { dzien = DateTime.Today.Date; dzien = dzien.AddDays(1); }
+                DateTime dzien = DateTime.Today;
+                if (DateTime.Now.Hour >= hourgraniczna) { dzien = dzien.AddDays(1); }
 
                 string sql = "select ";
                 sql = sql + " DISTINCT substring(convert(nvarchar,data,120),1,10) as dzien from [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id = dzz.zam_id";
@@ -1238,9 +1233,7 @@ namespace briralor
                         , fil_grup61
                 , fil_grup62);
                 }
-                kart0 = kart0 + string.Format(
-                    @" order by k.konh_numer "
-                    );
+                kart0 = kart0 + @" order by k.konh_numer ";
                 string[] opos = { "konh_naz_skrot", "zam_id", "dok" };
                 return pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, kart0, opos, "#", "!@$!");
 
@@ -1262,8 +1255,7 @@ namespace briralor
             if (idurzadzenia.Equals("")) { idurzadzenia = "0"; }
             pb1.dologuIU(user, g, idurzadzenia, "SYS_GrupaAso_s_waga:" + idurzadzenia);
 
-            string cia = string.Format("Select top 1 Grupaaso from s_wagi where IDwagi=" + TylkoCyfry(idurzadzenia) + ""
-                );
+            string cia = "Select top 1 Grupaaso from s_wagi where IDwagi=" + TylkoCyfry(idurzadzenia);
             try
             {
                 string[] opos = { "Grupaaso" };
@@ -1283,8 +1275,7 @@ namespace briralor
             if (idurzadzenia.Equals("")) { idurzadzenia = "0"; }
             pb1.dologuIU(user, g, idurzadzenia, "SYS_RodzajAso_s_waga:" + idurzadzenia);
 
-            string cia = string.Format("Select top 1 RodzajAso from s_wagi where IDwagi=" + TylkoCyfry(idurzadzenia) + ""
-                );
+            string cia = "Select top 1 RodzajAso from s_wagi where IDwagi=" + TylkoCyfry(idurzadzenia);
             try
             {
                 string[] opos = { "RodzajAso" };
