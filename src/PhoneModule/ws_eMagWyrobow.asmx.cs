@@ -147,7 +147,7 @@ namespace briralor
         [WebMethod]
         public string Wypisz_rodzaje_dokumentow(string user, string g, string idurzadzenia, string mag)
         {
-            string gut = "WYDANIA/ZWROTY PRODUKTÓW#WYDANIA/PRZYJĘCIA KOSZY#WYDRUK";
+            string rodzaje = "WYDANIA/ZWROTY PRODUKTÓW#WYDANIA/PRZYJĘCIA KOSZY#WYDRUK";
 
             try
             {
@@ -156,9 +156,9 @@ namespace briralor
                     return "Błąd";
                 }
 
-                pb1.dologuIU(user, g, idurzadzenia, "Wypisz_rodzaje_dokumentow:" + gut);
+                pb1.dologuIU(user, g, idurzadzenia, "Wypisz_rodzaje_dokumentow:" + rodzaje);
 
-                return gut;
+                return rodzaje;
             }
             catch(Exception eri)
             {
@@ -187,14 +187,14 @@ namespace briralor
 
                 Status = "0";
 
-                string odb_skrot = zmr.Magazyn2(Magazyn);
+                string koniec_numeru = zmr.Magazyn2(Magazyn);
 
                 if(LiniaNazwa != "")
                 {
-                    odb_skrot = odb_skrot + "/" + LiniaNazwa;
+                    koniec_numeru = koniec_numeru + "/" + LiniaNazwa;
                 }
 
-                pb1.dologuIU(user, g, idurzadzenia, odb_skrot);
+                pb1.dologuIU(user, g, idurzadzenia, koniec_numeru);
 
                 string sqlmain = "";
                 if (Tablica.ToUpper() == "DOK_PZ" || Tablica.ToUpper() == "DOK_ZAK")
@@ -212,7 +212,7 @@ namespace briralor
                                         ,CONVERT(varchar(30),(isnull((select max(num_ndok) from [{3}] with (updlock, holdlock) where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
                                         ,isnull((select max(num_ndok) from [{3}] with (updlock, holdlock) where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
                                         ,'{8}'
-                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceNawias(Tablica), zmr.ReplaceAmrykany(odb_skrot), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), user);
+                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceNawias(Tablica), zmr.ReplaceAmrykany(koniec_numeru), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), user);
 
                 }
                 else if (Tablica.ToUpper() == "DOK_MMZ")
@@ -230,7 +230,7 @@ namespace briralor
                                         ,isnull((select max(num_ndok) from [{3}] with (updlock, holdlock) where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
                                         ,isnull((select top 1 mag_id from s_magazyny where nazwa='{6}'),0)
                                         ,'{8}'
-                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceNawias(Tablica), zmr.ReplaceAmrykany(odb_skrot), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), user);
+                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceNawias(Tablica), zmr.ReplaceAmrykany(koniec_numeru), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), user);
 
                 }
                 else if (Tablica.ToUpper() == "DOK_PRS")
@@ -255,7 +255,7 @@ namespace briralor
                                         ,ISNULL((select top 1 l.id_lini from s_linieprodukcyjne as l where l.nazwa='{8}'),0)
                                         ,@id_dok_zalezny
                                         ,'{9}'
-                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceNawias(Tablica), zmr.ReplaceAmrykany(odb_skrot), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(LiniaNazwa), user);
+                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceNawias(Tablica), zmr.ReplaceAmrykany(koniec_numeru), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(LiniaNazwa), user);
 
                 }
                 else if (Tablica.ToUpper() == "DOK_PZS")
@@ -280,7 +280,7 @@ namespace briralor
                                         ,ISNULL((select top 1 l.id_lini from s_linieprodukcyjne as l where l.nazwa='{8}'),0)
                                         ,@id_dok_zalezny
                                         ,'{9}'
-                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceNawias(Tablica), zmr.ReplaceAmrykany(odb_skrot), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(LiniaNazwa), user);
+                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceNawias(Tablica), zmr.ReplaceAmrykany(koniec_numeru), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(LiniaNazwa), user);
 
                 }
                 else
@@ -297,7 +297,7 @@ namespace briralor
                                         ,CONVERT(varchar(30),(isnull((select max(num_ndok) from [{3}] with (updlock, holdlock) where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
                                         ,isnull((select max(num_ndok) from [{3}] with (updlock, holdlock) where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
                                         ,'{8}'
-                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceNawias(Tablica), zmr.ReplaceAmrykany(odb_skrot), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), user);
+                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceNawias(Tablica), zmr.ReplaceAmrykany(koniec_numeru), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), user);
 
                 }
 
@@ -363,7 +363,7 @@ namespace briralor
         public string Wypisz_kierowcy_konh_skrot(string user, string g, string idurzadzenia, string kurs)
         {
 
-            string ktok = "";
+            string wynik = "";
             string kier;
 
             try
@@ -388,8 +388,8 @@ namespace briralor
 
                 string[] kol = { "nazwa_trasy" };
 
-                ktok = this.pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, kier, kol);
-                return ktok;
+                wynik = this.pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, kier, kol);
+                return wynik;
             }
             catch (Exception e)
             {
@@ -403,7 +403,7 @@ namespace briralor
         public string Wypisz_odbiorcy_konh_skrot(string user, string g, string idurzadzenia, string kurs, string trasa)
         {
 
-            string ktok = "";
+            string wynik = "";
             string kier;
 
             try
@@ -433,8 +433,8 @@ namespace briralor
 
                 string[] kol = { "konh_naz_skrot" };
 
-                ktok = this.pb1.SQL_Select_ciag_PZ_pusta(user,g,idurzadzenia,kier, kol);
-                return ktok;
+                wynik = this.pb1.SQL_Select_ciag_PZ_pusta(user,g,idurzadzenia,kier, kol);
+                return wynik;
             }
             catch (Exception e)
             {
@@ -462,22 +462,22 @@ namespace briralor
 
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:WydaiaPrzyjeciaMWMP:1");
 
-                string pom_zu;
+                string warunek;
 
-                pom_zu = string.Format(@"and k.nazwa_trasy= '" + zmr.ReplaceAmrykany(kier_skrot) + "' and d.zmiany_nr ='" + zmr.ReplaceAmrykany(kurs) + "'", user);
-                pom_zu = pom_zu + " and d.id_sklepu=" + zms.SYS_KID(user,g,idurzadzenia, zmr.ReplaceAmrykany(Sklep));
-                pom_zu = pom_zu + " and d.ID_GRPROD=" + zms.SYS_GrProdID(user, g, idurzadzenia, zmr.ReplaceAmrykany(GrupaProd)); ;
-                pom_zu = pom_zu + " and d.MAGAZYN_ID=" + zms.SYS_MagID(user, g, idurzadzenia, zmr.ReplaceAmrykany(Magazyn));
+                warunek = string.Format(@"and k.nazwa_trasy= '" + zmr.ReplaceAmrykany(kier_skrot) + "' and d.zmiany_nr ='" + zmr.ReplaceAmrykany(kurs) + "'", user);
+                warunek = warunek + " and d.id_sklepu=" + zms.SYS_KID(user,g,idurzadzenia, zmr.ReplaceAmrykany(Sklep));
+                warunek = warunek + " and d.ID_GRPROD=" + zms.SYS_GrProdID(user, g, idurzadzenia, zmr.ReplaceAmrykany(GrupaProd)); ;
+                warunek = warunek + " and d.MAGAZYN_ID=" + zms.SYS_MagID(user, g, idurzadzenia, zmr.ReplaceAmrykany(Magazyn));
                 
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:WydaiaPrzyjeciaMWMP:2");
 
-                string pom_zu_dz;
+                string warunek_dz;
                 string konh; string pkonh;
 
-                pom_zu_dz = string.Format(@"and k.nazwa_trasy= '" + zmr.ReplaceAmrykany(kier_skrot) + "' and d.zmiany_nr ='" + zmr.ReplaceAmrykany(kurs) + "'", user);
-                pom_zu_dz = pom_zu_dz + " and d.id_sklepu=" + zms.SYS_KID(user, g, idurzadzenia, zmr.ReplaceAmrykany(Sklep));
-                pom_zu_dz = pom_zu_dz + " and d.ID_GRPROD=" + zms.SYS_GrProdID(user, g, idurzadzenia, zmr.ReplaceAmrykany(GrupaProdDZ)); ;
-                pom_zu_dz = pom_zu_dz + " and d.MAGAZYN_ID=" + zms.SYS_MagID(user, g, idurzadzenia, zmr.ReplaceAmrykany(Magazyn));
+                warunek_dz = string.Format(@"and k.nazwa_trasy= '" + zmr.ReplaceAmrykany(kier_skrot) + "' and d.zmiany_nr ='" + zmr.ReplaceAmrykany(kurs) + "'", user);
+                warunek_dz = warunek_dz + " and d.id_sklepu=" + zms.SYS_KID(user, g, idurzadzenia, zmr.ReplaceAmrykany(Sklep));
+                warunek_dz = warunek_dz + " and d.ID_GRPROD=" + zms.SYS_GrProdID(user, g, idurzadzenia, zmr.ReplaceAmrykany(GrupaProdDZ)); ;
+                warunek_dz = warunek_dz + " and d.MAGAZYN_ID=" + zms.SYS_MagID(user, g, idurzadzenia, zmr.ReplaceAmrykany(Magazyn));
 
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:WydaiaPrzyjeciaMWMP:" + Konh_naz_skrot);
 
@@ -498,21 +498,21 @@ namespace briralor
                 ,p.prod_numer_id
                 ,isnull(
                 (select replace(CAST(sum(dz.zddout_ilosc) AS decimal(19,3)),'.','.') as Ilosc FROM [dok_mw_zawart] as dz inner join dok_mw as d on dz.ddout_id=d.ddout_id inner join s_trasyzam as K on K.ID_KierTr=d.id_trasy where dz.prod_id=p.Prod_id 
-                  " + pom_zu + @"
+                  " + warunek + @"
                   and " + zmr.Dat(user, g, idurzadzenia, dmwp.Date, "D.ddout_data_wyst", dmwp.Date) + @"
                   and dz." + pkonh + @"
                 )
                 ,'') as wyd
                 ,isnull(
                 (select replace(CAST(sum(dz.zddout_ilosc) AS decimal(19,3)),'.','.') as Ilosc FROM [dok_mp_zawart] as dz inner join dok_mp as d on dz.ddout_id=d.ddout_id inner join s_trasyzam as K on K.ID_KierTr=d.id_trasy where dz.prod_id=p.Prod_id  
-                  " + pom_zu + @"
+                  " + warunek + @"
                   and " + zmr.Dat(user, g, idurzadzenia, dmwp.Date, "D.ddout_data_wyst", dmwp.Date) + @"
                   and dz." + pkonh + @"
                   )
                 ,'') as prz
                 ,isnull(
                 (select sum(1) FROM [dok_mp_zawart] as dz inner join dok_mp as d on d.ddout_id=dz.ddout_id inner join s_trasyzam as K on K.ID_KierTr=d.id_trasy where           dz.prod_id=p.Prod_id 
-                    " + pom_zu + @"
+                    " + warunek + @"
                     and " + zmr.Dat(user, g, idurzadzenia, dmwp.Date, "D.ddout_data_wyst", dmwp.Date) + @"
                     and dz.zdata_operacji<>dz.zdata_utworzenia
                     and dz." + pkonh + @"
@@ -522,14 +522,14 @@ namespace briralor
 
                     isnull(
                     (select sum(dz.zddout_ilosc-dz.zddout_ilosc_braki) as Ilosc FROM [dok_dz_zawart] as dz inner join dok_dz as d on d.ddout_id=dz.ddout_id inner join s_trasyzam as K on K.ID_KierTr=d.id_trasy where dz.prod_id=p.Prod_id 
-                    " + pom_zu_dz + @"
+                    " + warunek_dz + @"
                     and " + zmr.Dat(user, g, idurzadzenia, dmwp.Date, "D.ddout_data_wyst", dmwp.Date) + @"
                     and d." + konh + @"
                     )
                    ,0)
                     +isnull(
                     (select sum(dz.zddout_ilosc-dz.zddout_ilosc_braki)  as Ilosc FROM [dok_pw_zawart] as dz inner join dok_pw as d on d.ddout_id=dz.ddout_id inner join s_trasyzam as K on K.ID_KierTr=d.id_trasy where dz.prod_id=p.Prod_id 
-                    " + pom_zu_dz + @"
+                    " + warunek_dz + @"
                     and " + zmr.Dat(user, g, idurzadzenia, dmwp.Date, "D.ddout_data_wyst", dmwp.Date) + @"
                     and d." + konh + @"
                     )
@@ -557,19 +557,19 @@ namespace briralor
                 {
                     towar = towar + String.Format(@" and (
                       isnull((select sum(dz.zddout_ilosc) FROM [dok_mp_zawart] as dz inner join dok_mp as d on dz.ddout_id=d.ddout_id inner join s_trasyzam as K on K.ID_KierTr=d.id_trasy where dz.prod_id=p.Prod_id 
-                      " + pom_zu + @"
+                      " + warunek + @"
                       and " + zmr.Dat(user, g, idurzadzenia, dmwp.Date, "D.ddout_data_wyst", dmwp.Date) + @"
                       and dz." + pkonh + @"
                       ),0)<>0
                       or 
                       isnull((select sum(dz.zddout_ilosc) FROM [dok_mw_zawart] as dz inner join dok_mw as d on dz.ddout_id=d.ddout_id inner join s_trasyzam as K on K.ID_KierTr=d.id_trasy where dz.prod_id=p.Prod_id  
-                      " + pom_zu + @"
+                      " + warunek + @"
                       and " + zmr.Dat(user, g, idurzadzenia, dmwp.Date, "D.ddout_data_wyst", dmwp.Date) + @"
                       and dz." + pkonh + @"
                        ),0)<>0
                       or 
                       isnull((select sum(dz.ilosc_na_magazyn) FROM [dok_mw_zawart] as dz inner join dok_mw as d on dz.ddout_id=d.ddout_id inner join s_trasyzam as K on K.ID_KierTr=d.id_trasy where dz.prod_id=p.Prod_id 
-                      " + pom_zu + @"
+                      " + warunek + @"
                         and " + zmr.Dat(user, g, idurzadzenia, dmwp.Date, "D.ddout_data_wyst", dmwp.Date) + @"
                         and dz." + pkonh + @"
                         ),0)<>0
@@ -714,56 +714,56 @@ namespace briralor
 
                 pb1.dologuIU(user, g, idurzadzenia, Magazyn);
 
-                string odb_skrot;
+                string szukaj_wzor;
 
-                string min_skrot = "0";
+                string kier_id = "0";
 
 
                 if (!trasa.Equals(""))
                 {
-                    string trasa_skrot = string.Format(" select top 1 [kier_id{2}] as kier FROM [trasy_dni]  where id_trasy=isnull((Select top 1 ID_KierTr from [s_trasyzam] WHERE nazwa_trasy = '{0}'),0) and  ID_GRPROD=isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{1}'),0) ", zmr.ReplaceAmrykany(trasa), zmr.ReplaceAmrykany(GrupaProd), zmr.varlong(kurs));
+                    string szukaj_kier = string.Format(" select top 1 [kier_id{2}] as kier FROM [trasy_dni]  where id_trasy=isnull((Select top 1 ID_KierTr from [s_trasyzam] WHERE nazwa_trasy = '{0}'),0) and  ID_GRPROD=isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{1}'),0) ", zmr.ReplaceAmrykany(trasa), zmr.ReplaceAmrykany(GrupaProd), zmr.varlong(kurs));
 
-                    trasa_skrot += @"order by data desc";
+                    szukaj_kier += @"order by data desc";
 
                     string[] kol2 = { "kier" };
-                    string[] trasa_skrot_dane = pb1.SQL_Select(user, g, idurzadzenia, trasa_skrot, kol2);
+                    string[] kier_dane = pb1.SQL_Select(user, g, idurzadzenia, szukaj_kier, kol2);
                     try
                     {
 
-                        if (trasa_skrot_dane[0].Equals("Błąd"))
+                        if (kier_dane[0].Equals("Błąd"))
                         {
                             pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:eMAG_Dodaj_DOK_konh_naz_skrot - Bład w zapytaniu odczyt kier_id");
                             return "Błąd";
                         }
 
-                        min_skrot = trasa_skrot_dane[0];
+                        kier_id = kier_dane[0];
 
-                        if (min_skrot.Equals(""))
+                        if (kier_id.Equals(""))
                         {
-                            min_skrot = "0";
+                            kier_id = "0";
                         }
 
-                        if (min_skrot.Equals("0"))
+                        if (kier_id.Equals("0"))
                         {
 
-                            string trasa_skrot_b = string.Format(" select top 1 [kier_id{2}] as kier FROM [trasy_dni]  where id_trasy=isnull((Select top 1 ID_KierTr from [s_trasyzam] WHERE nazwa_trasy = '{0}'),0) and  ID_GRPROD=0 order by data desc", zmr.ReplaceAmrykany(trasa), zmr.ReplaceAmrykany(GrupaProd), zmr.varlong(kurs));
+                            string szukaj_kier_b = string.Format(" select top 1 [kier_id{2}] as kier FROM [trasy_dni]  where id_trasy=isnull((Select top 1 ID_KierTr from [s_trasyzam] WHERE nazwa_trasy = '{0}'),0) and  ID_GRPROD=0 order by data desc", zmr.ReplaceAmrykany(trasa), zmr.ReplaceAmrykany(GrupaProd), zmr.varlong(kurs));
 
                             string[] kol2b = { "kier" };
-                            string[] trasa_skrot_danyb = pb1.SQL_Select(user, g, idurzadzenia, trasa_skrot_b, kol2b);
+                            string[] kier_dane_b = pb1.SQL_Select(user, g, idurzadzenia, szukaj_kier_b, kol2b);
                             try
                             {
 
-                                if (trasa_skrot_danyb[0].Equals("Błąd"))
+                                if (kier_dane_b[0].Equals("Błąd"))
                                 {
                                     pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:eMAG_Dodaj_DOK_konh_naz_skrot - Bład w zapytaniu odczyt kier_id");
                                     return "Błąd";
                                 }
 
-                                min_skrot = trasa_skrot_danyb[0];
+                                kier_id = kier_dane_b[0];
 
-                                if (min_skrot.Equals(""))
+                                if (kier_id.Equals(""))
                                 {
-                                    min_skrot = "0";
+                                    kier_id = "0";
                                 }
                             }
                             catch(Exception exc)
@@ -785,7 +785,7 @@ namespace briralor
                 }
 
 
-                 odb_skrot = "SELECT top 1 DDOUT_ID FROM [{3}] where id_trasy=isnull((select top 1 ID_KierTr from [S_trasyzam] as kie where [NAZWA_TRASY]='{0}'),0) and year(ddout_data_wyst)=year(getdate()) and month(ddout_data_wyst)=month(getdate())  and day(ddout_data_wyst)=day(getdate())" +
+                 szukaj_wzor = "SELECT top 1 DDOUT_ID FROM [{3}] where id_trasy=isnull((select top 1 ID_KierTr from [S_trasyzam] as kie where [NAZWA_TRASY]='{0}'),0) and year(ddout_data_wyst)=year(getdate()) and month(ddout_data_wyst)=month(getdate())  and day(ddout_data_wyst)=day(getdate())" +
                         " and MAGAZYN_ID=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)" +
                         " and id_sklepu=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{10}'),0)" +
                         " and ID_GRPROD =isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{6}'),0)" +
@@ -793,8 +793,8 @@ namespace briralor
                         " and  zmiany_nr='{9}'" +
                         "";
 
-                string odb_skrot2 = String.Format(
-                    odb_skrot
+                string szukaj = String.Format(
+                    szukaj_wzor
                         , zmr.ReplaceAmrykany(trasa)
                         , System.DateTime.Now.Month.ToString()
                         , System.DateTime.Now.Year.ToString()
@@ -811,22 +811,22 @@ namespace briralor
 
                 if (!konh_naz_skrot.Equals(""))
                 {
-                    odb_skrot2 = odb_skrot2 + String.Format("and konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)", zmr.ReplaceAmrykany(konh_naz_skrot));
+                    szukaj = szukaj + String.Format("and konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)", zmr.ReplaceAmrykany(konh_naz_skrot));
                 }
 
-                odb_skrot2 = odb_skrot2 + String.Format("order by DDOUT_ID desc");
+                szukaj = szukaj + String.Format("order by DDOUT_ID desc");
 
                 
 
                 string[] kol1o = { "DDOUT_ID" };
-                string[] pole_dostepnosci_o =pb1.SQL_Select(user, g, idurzadzenia, odb_skrot2, kol1o, new SqlParameter("@mwp_id", mwp_id));
+                string[] znalezione =pb1.SQL_Select(user, g, idurzadzenia, szukaj, kol1o, new SqlParameter("@mwp_id", mwp_id));
    
                 try
                 {
-                    pb1.dologuIU(user, g, idurzadzenia, pole_dostepnosci_o[0]);
-                    if (zmr.varlong(pole_dostepnosci_o[0]) > 0)
+                    pb1.dologuIU(user, g, idurzadzenia, znalezione[0]);
+                    if (zmr.varlong(znalezione[0]) > 0)
                     {
-                        return pole_dostepnosci_o[0];
+                        return znalezione[0];
                     }
                 }
                 catch
@@ -835,7 +835,7 @@ namespace briralor
 
                 string sql_mainq = "";
 
-                string konhdodaj = min_skrot;
+                string konhdodaj = kier_id;
 
                 if (!konh_naz_skrot.Equals(""))
                 {
