@@ -104,7 +104,7 @@ namespace briralor
 	                                            ,''
 	                                            ,@idurzadzenia
 	                                            ,'" + zmr.ReplaceAmrykany(wydruk) + @"'
-	                                            ," + idl[i].ToString() + @"
+	                                            ," + idl[i] + @"
                                             )
                                             ";
 
@@ -308,13 +308,12 @@ namespace briralor
 
                 if(zmr.varlong(wynik) > 0)
                 {
-                    string[] pole_dostepnosci_do = { wynik };
                     try
                     {
 
-                        pb1.dologuIU(user, g, idurzadzenia, pole_dostepnosci_do[0]);
+                        pb1.dologuIU(user, g, idurzadzenia, wynik);
 
-                        return pole_dostepnosci_do[0];
+                        return wynik;
                     }
                     catch (Exception do_exc)
                     {
@@ -342,9 +341,8 @@ namespace briralor
                 return "Błąd";
             }
 
-            DateTime dmwp;
-            DateTime dt = DateTime.Today; dmwp = dt.Date;
-            dt = DateTime.Now; if (dt.Hour >= hourgraniczna) { dt = DateTime.Today; dt = dt.Date; dmwp = dt.AddDays(1); }
+            DateTime dmwp = DateTime.Today;
+            if (DateTime.Now.Hour >= hourgraniczna) { dmwp = dmwp.AddDays(1); }
 
             return zmm.wew_Dodaj_Pozycje_naz_skrot(user, g, idurzadzenia, Tablica, ZwrotId, naz_skrot, Ilosc,  "", "", "", "", "", "", dmwp, GrupaProd, Ilosc, konh_naz_skrot_pozycji);
 
@@ -373,9 +371,8 @@ namespace briralor
                     return "Błąd";
                 }
 
-                DateTime dmwp;
-                DateTime dt = DateTime.Today; dmwp = dt.Date;
-                dt = DateTime.Now; if (dt.Hour >= hourgraniczna) { dt = DateTime.Today; dt = dt.Date; dmwp = dt.AddDays(1); }
+                DateTime dmwp = DateTime.Today;
+                if (DateTime.Now.Hour >= hourgraniczna) { dmwp = dmwp.AddDays(1); }
 
                 kier = "Select t.[nazwa_trasy] from S_trasyzam as t WHERE t.ID_KierTr<0 and t.active=-1 ";
                 kier = kier + " and  isnull((select sum(dzz.ilosc"+zmr.varlong(kurs)+")";
@@ -413,9 +410,8 @@ namespace briralor
                     return "Błąd";
                 }
 
-                DateTime dmwp;
-                DateTime dt = DateTime.Today; dmwp = dt.Date;
-                dt = DateTime.Now; if (dt.Hour >= hourgraniczna) { dt = DateTime.Today; dt = dt.Date; dmwp = dt.AddDays(1); }
+                DateTime dmwp = DateTime.Today;
+                if (DateTime.Now.Hour >= hourgraniczna) { dmwp = dmwp.AddDays(1); }
 
                 kier = @"Select DISTINCT t.konh_naz_skrot 
                     +' ~~ ' + 
@@ -448,9 +444,8 @@ namespace briralor
         {
             string towar;
 
-            DateTime dmwp;
-            DateTime dt = DateTime.Today; dmwp = dt.Date;
-            dt = DateTime.Now; if (dt.Hour >= hourgraniczna) { dt = DateTime.Today; dt = dt.Date; dmwp = dt.AddDays(1); }
+            DateTime dmwp = DateTime.Today;
+            if (DateTime.Now.Hour >= hourgraniczna) { dmwp = dmwp.AddDays(1); }
 
             try
             {
@@ -466,7 +461,7 @@ namespace briralor
 
                 warunek = string.Format(@"and k.nazwa_trasy= '" + zmr.ReplaceAmrykany(kier_skrot) + "' and d.zmiany_nr ='" + zmr.ReplaceAmrykany(kurs) + "'", user);
                 warunek = warunek + " and d.id_sklepu=" + zms.SYS_KID(user,g,idurzadzenia, zmr.ReplaceAmrykany(Sklep));
-                warunek = warunek + " and d.ID_GRPROD=" + zms.SYS_GrProdID(user, g, idurzadzenia, zmr.ReplaceAmrykany(GrupaProd)); ;
+                warunek = warunek + " and d.ID_GRPROD=" + zms.SYS_GrProdID(user, g, idurzadzenia, zmr.ReplaceAmrykany(GrupaProd));
                 warunek = warunek + " and d.MAGAZYN_ID=" + zms.SYS_MagID(user, g, idurzadzenia, zmr.ReplaceAmrykany(Magazyn));
                 
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:WydaiaPrzyjeciaMWMP:2");
@@ -476,7 +471,7 @@ namespace briralor
 
                 warunek_dz = string.Format(@"and k.nazwa_trasy= '" + zmr.ReplaceAmrykany(kier_skrot) + "' and d.zmiany_nr ='" + zmr.ReplaceAmrykany(kurs) + "'", user);
                 warunek_dz = warunek_dz + " and d.id_sklepu=" + zms.SYS_KID(user, g, idurzadzenia, zmr.ReplaceAmrykany(Sklep));
-                warunek_dz = warunek_dz + " and d.ID_GRPROD=" + zms.SYS_GrProdID(user, g, idurzadzenia, zmr.ReplaceAmrykany(GrupaProdDZ)); ;
+                warunek_dz = warunek_dz + " and d.ID_GRPROD=" + zms.SYS_GrProdID(user, g, idurzadzenia, zmr.ReplaceAmrykany(GrupaProdDZ));
                 warunek_dz = warunek_dz + " and d.MAGAZYN_ID=" + zms.SYS_MagID(user, g, idurzadzenia, zmr.ReplaceAmrykany(Magazyn));
 
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:WydaiaPrzyjeciaMWMP:" + Konh_naz_skrot);
@@ -578,8 +573,8 @@ namespace briralor
 
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:WydaiaPrzyjeciaMWMP:5");
 
-                towar = towar + String.Format(@" group by p.prod_numer_id,p.prod_naz_skrot,p.prod_id,p.prod_nazwa_id,p.grupa) as ttt
-                        order by prod_numer_id");
+                towar = towar + @" group by p.prod_numer_id,p.prod_naz_skrot,p.prod_id,p.prod_nazwa_id,p.grupa) as ttt
+                        order by prod_numer_id";
 
                 string[] kol = { "opis" };
                 try
@@ -661,15 +656,8 @@ namespace briralor
                     );
                 }
 
-                towar = towar + String.Format(@"group by p.prod_numer_id,p.prod_naz_skrot,p.prod_id,p.prod_nazwa_id) as ttt
-                        order by ttt.prod_numer_id"
-                        , zmr.ReplaceAmrykany(kier_skrot)
-                        , zmr.ReplaceAmrykany(rodzaj)
-                        , zmr.ReplaceAmrykany(Magazyn)
-                        , zmr.ReplaceAmrykany(Sklep)
-                        , zmr.ReplaceAmrykany(GrupaProd)
-                        , zmr.ReplaceAmrykany(kurs)
-                        );
+                towar = towar + @"group by p.prod_numer_id,p.prod_naz_skrot,p.prod_id,p.prod_nazwa_id) as ttt
+                        order by ttt.prod_numer_id";
 
                 string[] kol = { "opis" };
                 try
@@ -814,7 +802,7 @@ namespace briralor
                     szukaj = szukaj + String.Format("and konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)", zmr.ReplaceAmrykany(konh_naz_skrot));
                 }
 
-                szukaj = szukaj + String.Format("order by DDOUT_ID desc");
+                szukaj = szukaj + "order by DDOUT_ID desc";
 
                 
 
@@ -883,13 +871,12 @@ namespace briralor
 
                 if (zmr.varlong(wynik) > 0)
                 {
-                    string[] pole_dostepnosci_do = { wynik };
                     try
                     {
 
-                        pb1.dologuIU(user, g, idurzadzenia, pole_dostepnosci_do[0]);
+                        pb1.dologuIU(user, g, idurzadzenia, wynik);
 
-                        return pole_dostepnosci_do[0];
+                        return wynik;
                     }
                     catch (Exception do_exc)
                     {
@@ -920,7 +907,7 @@ namespace briralor
                     return "Błąd";
                 }
 
-                return "1"+"#"+"2"+"#"+"3"+"#";
+                return "1#2#3#";
             }
             catch(Exception eri)
             {
