@@ -3,7 +3,7 @@ using Xunit;
 
 namespace briralor.Testy
 {
-    // zadania E6–E14 serwisu ws_emagwyrobow, na danych z dane.sql
+    // zadania magazynu serwisu ws_emagwyrobow, na danych z dane.sql
     [Collection("Baza")]
     public class TestyEMag
     {
@@ -12,27 +12,27 @@ namespace briralor.Testy
         static ws_emagwyrobow S() { var s = new ws_emagwyrobow(); s.SYS_CzyLogowanieOk(U, G, "2", "K2", "nowe"); return s; }
 
         [Fact]
-        public void E6_kursy_magazynu()
+        public void Kursy_magazynu()
         {
             Assert.Equal("1#2#3#", S().Magazyn_Wypisz_Kursy(U, G, "2"));
         }
 
         [Fact]
-        public void E7_trasy_z_zamowieniami_na_dzien_magazynu()
+        public void Trasy_z_zamowieniami_na_dzien_magazynu()
         {
             Assert.Equal(new[] { "TRASA A", "TRASA B" }, S().Wypisz_kierowcy_konh_skrot(U, G, "2", "1").Split('#').OrderBy(t => t));
             Assert.Equal("TRASA B", S().Wypisz_kierowcy_konh_skrot(U, G, "2", "2"));
         }
 
         [Fact]
-        public void E8_odbiorcy_trasy()
+        public void Odbiorcy_trasy()
         {
             Assert.Equal("SKLEP1", S().Wypisz_odbiorcy_konh_skrot(U, G, "2", "1", "TRASA A"));
             Assert.Equal("SKLEP3", S().Wypisz_odbiorcy_konh_skrot(U, G, "2", "1", "TRASA B"));
         }
 
         [Fact]
-        public void E9_naglowek_dokumentu_w_kazdej_tablicy()
+        public void Naglowek_dokumentu_w_kazdej_tablicy()
         {
             foreach (string tablica in new[] { "DOK_PZ", "DOK_MMZ", "DOK_PRS", "DOK_PZS", "dok_fak" })
             {
@@ -49,7 +49,7 @@ namespace briralor.Testy
         }
 
         [Fact]
-        public void E10_E11_E13_dokument_trasy_pozycja_i_kosze()
+        public void Dokument_trasy_pozycja_i_kosze()
         {
             string id = S().Dodaj_DOK_trasa(U, G, "2", "dok_mw", "TRASA A", "główny", "", "Piekarnia", "", "1", "1", "");
             Assert.True(int.Parse(id) > 1);
@@ -63,14 +63,14 @@ namespace briralor.Testy
         }
 
         [Fact]
-        public void E12_wydania_przyjecia_i_ilosc_kierowcy()
+        public void Wydania_przyjecia_i_ilosc_kierowcy()
         {
             Assert.Equal("CHLEB ~~ Chleb wiejski~~wyd:~~ 10.000~~przyj:~~ 3.000~~kier:~~ 5.000~~grupa:~~ Pieczywo~~modyfikowano:~~ 1",
                 S().WydaiaPrzyjeciaMWMP(U, G, "2", "TRASA B", "P", "główny", "", "Piekarnia", "2", "1", "Piekarnia", "", ""));
         }
 
         [Fact]
-        public void E14_wydruk_dokumentow_mw_trasy()
+        public void Wydruk_dokumentow_mw_trasy()
         {
             string id = S().Dodaj_DOK_trasa(U, G, "2", "dok_mw", "TRASA B", "główny", "", "Piekarnia", "", "3", "1", "");
             Assert.Equal("Błąd", S().Drukuj(U, "1234567890-1-2-9", "2", "EMAG:KIER:WYDRUK", "główny", "TRASA B", "Piekarnia", "3", "1", ""));

@@ -7,14 +7,14 @@ using Xunit;
 
 namespace briralor.Testy
 {
-    // W1–W5 i E1–E5 obu serwisów, odpowiedzi Polaczenie_Baza i raport błędu pocztą
+    // użytkownicy, logowanie, urządzenie i rodzaje dokumentów obu serwisów, odpowiedzi Polaczenie_Baza i raport błędu pocztą
     [Collection("Baza")]
     public class TestySys
     {
         const string G = "1234567890-1-2-3";
 
         [Fact]
-        public void W1_E1_uzytkownicy_modulu()
+        public void Uzytkownicy_modulu()
         {
             Assert.Equal("Kowalski#Nowak", new ws_wydawka().SYS_ListaUserow("", "", "1", "", ""));
             Assert.Equal("Kowalski", new ws_wydawka().SYS_ListaUserow("", "", "1", "K1", "Hala"));
@@ -23,7 +23,7 @@ namespace briralor.Testy
         }
 
         [Fact]
-        public void W2_W3_logowanie_i_wylogowanie_ewydawki()
+        public void Logowanie_i_wylogowanie_ewydawki()
         {
             var s = new ws_wydawka();
             Assert.Equal("ok", s.SYS_CzyLogowanieOk("Kowalski", G, "1", "K1", "tajne"));
@@ -38,7 +38,7 @@ namespace briralor.Testy
         }
 
         [Fact]
-        public void E2_E3_logowanie_i_wylogowanie_magazynu()
+        public void Logowanie_i_wylogowanie_magazynu()
         {
             var s = new ws_emagwyrobow();
             Assert.StartsWith("Błąd: brak dostępu do modułu", s.SYS_CzyLogowanieOk("Kowalski", G, "2", "", "tajne"));
@@ -49,7 +49,7 @@ namespace briralor.Testy
         }
 
         [Fact]
-        public void W4_E4_W5_E5_urzadzenie_i_rodzaje_dokumentow()
+        public void Urzadzenie_i_rodzaje_dokumentow()
         {
             Assert.Equal("eMag", new ws_emagwyrobow().SYS_rodzaj_z_ID_urzadzenia("", "", "2"));
             Assert.Equal("!pusta!", new ws_wydawka().SYS_rodzaj_z_ID_urzadzenia("", "", "99"));

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace briralor.Testy
 {
-    // zadania W5–W15 serwisu ws_wydawka, na danych z dane.sql
+    // zadania wydawki serwisu ws_wydawka, na danych z dane.sql
     [Collection("Baza")]
     public class TestyWydawka
     {
@@ -12,7 +12,7 @@ namespace briralor.Testy
         static ws_wydawka S() { var s = new ws_wydawka(); s.SYS_CzyLogowanieOk(U, G, "1", "", "tajne"); return s; }
 
         [Fact]
-        public void W6_dni_z_zamowieniami_w_30_dniach()
+        public void Dni_z_zamowieniami_w_30_dniach()
         {
             string dni = S().Wypisz_Dzien(U, G, "1", "");
             Assert.Contains(W + "#" + W2, dni);
@@ -20,7 +20,7 @@ namespace briralor.Testy
         }
 
         [Fact]
-        public void W7_kursy_dnia_i_tryby_oraz_filtr_urzadzenia()
+        public void Kursy_dnia_i_tryby_oraz_filtr_urzadzenia()
         {
             Assert.Equal("1#2#", S().Wypisz_Kursy(U, G, "1", W, ""));
             Assert.Equal("1#2#3#4#5#6#7#8", S().Wypisz_Kursy(U, G, "1", W, "całość"));
@@ -30,7 +30,7 @@ namespace briralor.Testy
         }
 
         [Fact]
-        public void W8_trasy_dnia_i_kursu()
+        public void Trasy_dnia_i_kursu()
         {
             Assert.Equal("TRASA A#TRASA B#Bez Trasy", S().Wypisz_trasy_nazwa(U, G, "1", "1", W, ""));
             Assert.Equal("TRASA B#Bez Trasy", S().Wypisz_trasy_nazwa(U, G, "1", "2", W, ""));
@@ -38,7 +38,7 @@ namespace briralor.Testy
         }
 
         [Fact]
-        public void W9_produkty_trasy_i_filtry_ustawien()
+        public void Produkty_trasy_i_filtry_ustawien()
         {
             Assert.Equal("CHLEB#BULKA#SERNIK", S().Wypisz_Produkty_dla_kier(U, G, "1", "1", "TRASA A", "zamówione", W));
             Assert.Equal("BULKA", S().Wypisz_Produkty_dla_kier(U, G, "1", "2", "TRASA B", "zamówione", W));
@@ -54,13 +54,13 @@ namespace briralor.Testy
         }
 
         [Fact]
-        public void W10_kontrahenci_i_zamowienia_trasy()
+        public void Kontrahenci_i_zamowienia_trasy()
         {
             Assert.Equal("SKLEP1#1#dd#!@$!SKLEP3#3#fak#!@$!", S().Wypisz_zam_Kontrahenci_dla_kier(U, G, "1", "1", "TRASA A", "", W));
         }
 
         [Fact]
-        public void W11_zamowione_i_wydane_produktu_u_kontrahentow()
+        public void Zamowione_i_wydane_produktu_u_kontrahentow()
         {
             Assert.Equal("SKLEP1#K1#10.000#10.000#dd#0#!@$!SKLEP2#K2#4.000#4.000#rw#0#!@$!", S().Wypisz_Produkty_szczegoly(U, G, "1", "1", "", "CHLEB", "całość", W));
             using (Dane.Ustaw("Pokażopcjęaktywnywydawkiandroidprzyasortymencie", "1"))
@@ -71,7 +71,7 @@ namespace briralor.Testy
         }
 
         [Fact]
-        public void W12_zamowione_i_wydane_kontrahenta()
+        public void Zamowione_i_wydane_kontrahenta()
         {
             Assert.Equal("CHLEB#Chleb wiejski#10.000#10.000#5900000000011#0#!@$!BULKA#Bułka kajzerka#5.000#5.000#!!!!!!#0.500#!@$!",
                 S().Wypisz_Zam_Kontrahenci_szczegoly(U, G, "1", "1", "TRASA A", "SKLEP1", "całość", W, ""));
@@ -79,7 +79,7 @@ namespace briralor.Testy
         }
 
         [Fact]
-        public void W13_wydanie_trafia_do_jednego_dokumentu_i_do_wydanych()
+        public void Wydanie_trafia_do_jednego_dokumentu_i_do_wydanych()
         {
             Assert.Equal("ok", S().Dodaj_Pozycje_naz_skrot(U, G, "1", "SKLEP1", "CHLEB", "3", "1", "TRASA A", W2, "3", "false"));
             Assert.Equal("ok", S().Dodaj_Pozycje_naz_skrot(U, G, "1", "SKLEP1", "CHLEB", "2", "1", "TRASA A", W2, "2", "true"));
@@ -91,7 +91,7 @@ namespace briralor.Testy
         }
 
         [Fact]
-        public void W14_wydanie_do_zamowienia_konczy_niewydane()
+        public void Wydanie_do_zamowienia_konczy_niewydane()
         {
             Assert.Contains("TRASA B", S().Wypisz_trasy_nazwa(U, G, "1", "1", W2, "niewydane"));
             Assert.Equal("ok", S().zam_Dodaj_Pozycje_naz_skrot(U, G, "1", "SKLEP3", "SERNIK", "5", "1", "TRASA B", W2, "9", "dar", "5", "false"));
@@ -102,7 +102,7 @@ namespace briralor.Testy
         }
 
         [Fact]
-        public void W15_wydanie_po_kodzie_ean()
+        public void Wydanie_po_kodzie_ean()
         {
             Assert.Equal("ok", S().zam_Dodaj_Pozycje_ean(U, G, "1", "SKLEP4", "5900000000028", "2", "TRASA B", W2, "4", "10", "", "4", "false"));
             Assert.Equal("SKLEP4#K4#4.000#0.000#dd#0#!@$!", S().Wypisz_Produkty_szczegoly(U, G, "1", "2", "TRASA B", "BULKA", "całość", W2));
