@@ -306,25 +306,11 @@ namespace briralor
                 //DDOUT_ID dodanego dokumentu z tej samej paczki co insert (ostatni w tabeli może być dokumentem innego urządzenia)
                 string wynik = this.pb1.Sql_Update(user, g, idurzadzenia, sqlmain + "; select SCOPE_IDENTITY() as DDOUT_ID", "DDOUT_ID", new SqlParameter("@id_dok_zalezny", id_dok_zalezny));
 
-                if(zmr.varlong(wynik) > 0)
+                if (zmr.varlong(wynik) > 0)
                 {
-                    try
-                    {
-
-                        pb1.dologuIU(user, g, idurzadzenia, wynik);
-
-                        return wynik;
-                    }
-                    catch (Exception do_exc)
-                    {
-                        pb1.dologuBłądIU(user,g , idurzadzenia, "Bład odczytu numeru dodanego dokumentu (1029c):" + do_exc.ToString());
-                        return "Błąd";
-                    }
+                    pb1.dologuIU(user, g, idurzadzenia, wynik);
                 }
-                else
-                {
                 return wynik;
-                }
             }
             catch (Exception exw)
             {
@@ -871,23 +857,9 @@ namespace briralor
 
                 if (zmr.varlong(wynik) > 0)
                 {
-                    try
-                    {
-
-                        pb1.dologuIU(user, g, idurzadzenia, wynik);
-
-                        return wynik;
-                    }
-                    catch (Exception do_exc)
-                    {
-                        pb1.dologuBłądIU(user, g, idurzadzenia, "Bład odczytu numeru dodanego dokumentu (1029j):" + do_exc.ToString());
-                        return "Błąd";
-                    }
+                    pb1.dologuIU(user, g, idurzadzenia, wynik);
                 }
-                else
-                {
-                    return wynik;
-                }
+                return wynik;
             }
             catch (Exception exw)
             {

@@ -89,7 +89,6 @@ namespace briralor
 
                 pb1.dologuIU(user, g, idurzadzenia, "zam_Dodaj_Pozycje_naz_skrot:idZwrotId:" + ZwrotId);
 
-
                 zmm.wew_Dodaj_Pozycje_naz_skrot(user, g, idurzadzenia, tabl, ZwrotId
                   , prod_naz_skrot, Ilosc, "", "", "", "", "", konh_naz_skrot, dzien, "", IloscSzt, "");
 
@@ -143,7 +142,6 @@ namespace briralor
                     , drukowano.Equals("true"), zamid);
 
                 pb1.dologuIU(user, g, idurzadzenia, "zam_Dodaj_Pozycje_ean(ZwrotId):" + ZwrotId);
-
 
                 string result1 = zmm.Dodaj_Pozycje_ean(user, g, idurzadzenia
                     , tabl, ZwrotId, ean, konh_naz_skrot, dzien, iloscdowyd, zamid, IloscSzt);
